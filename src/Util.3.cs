@@ -1,11 +1,7 @@
-namespace rennolix
-{
     using DFe.Classes.Entidades;
     using DFe.Classes.Flags;
     using DFe.Utils;
-    using DFe.Utils.QRCode;
     using NFe.Classes;
-    using NFe.Classes.Informacoes.Detalhe.NfComb;
     using NFe.Classes.Informacoes.Identificacao.Tipos;
     using NFe.Classes.Servicos.ConsultaCadastro;
     using NFe.Classes.Servicos.Consulta;
@@ -21,7 +17,6 @@ namespace rennolix
     using NFe.Utils.Email;
     using NFe.Utils.InformacoesSuplementares;
     using NFe.Utils.NFe;
-    using NFe.Php;
     using System;
     using System.IO;
     using System.Drawing.Imaging;
@@ -31,6 +26,8 @@ namespace rennolix
     using System.Security.Authentication;
     using System.Windows.Forms;
     using WPFJanela;
+namespace rennolix
+{
 
 
     /// <summary>

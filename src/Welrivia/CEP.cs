@@ -34,7 +34,7 @@ namespace rennolix
                 try
                 {
                     DataSet arquivoXml = new DataSet();
-                    string strWebService = "http://cep.republicavirtual.com.br/web_cep.php?cep=@cep&formato=xml".Replace(@"@cep", nCEP);
+                    string strWebService = Config.CreateOrLoad(System.IO.Path.Combine(Application.StartupPath, "rennolix.config")).Get<string>("UrlCEP", "http://cep.republicavirtual.com.br/web_cep.php?cep=@cep&formato=xml").Replace(@"@cep", nCEP);
                     arquivoXml.ReadXml(strWebService);
                     strLogradouro = arquivoXml.Tables[0].Rows[0]["tipo_logradouro"].ToString() + " " + arquivoXml.Tables[0].Rows[0]["logradouro"].ToString();
                     strBairro = arquivoXml.Tables[0].Rows[0]["bairro"].ToString();

@@ -10,15 +10,14 @@ using NFe.Classes.Informacoes.Detalhe.Tributacao.Municipal;
 using NFe.Classes.Informacoes.Detalhe.Exportacao;
 using System.Windows.Forms;
 using NFe.Classes.Informacoes.Detalhe.Tributacao.Estadual.Tipos;
-using SpedNFe;
 using NFe.Classes.Informacoes.Detalhe.Tributacao.Federal;
+using NFe.Classes.Informacoes.Detalhe.Tributacao.Federal.Tipos;
 using NFe.Classes.Informacoes.Detalhe.Tributacao;
 using NFe.Classes;
 using NFe.Classes.Informacoes.Total;
 using NFe.Exceptions;
 using NFe.Extensions;
 using NFe.Utils;
-using ICMS = NFe.Classes.Informacoes.Total.ICMS;
 using ICMSUFDest = NFe.Classes.Informacoes.Detalhe.Tributacao.Estadual.ICMSUFDest;
 using System.Security.Cryptography;
 using System.Security.Cryptography.Xml;
@@ -397,6 +396,164 @@ namespace rennolix
                     icms102Default.orig = (OrigemMercadoria)intOrigem;
                     icms102Default.CSOSN = Csosnicms.Csosn102;
                     return icms102Default;
+            }
+        }
+
+        protected virtual ICMSBasico ImpostoICMS(string origem, string CST, int icmsmodBC, double icmsvBC, double icmspICMS, double icmsvICMS, double pRedBC,
+                                                 double vBCFCP, double pFCP, double vFCP, int icmsmodBCST, double pMVAST, double pRedBCST, double vBCST,
+                                                 double pICMSST, double vICMSST, double vICMSSubstituto, double vBCFCPST, double pFCPST, double vFCPST,
+                                                 int motDesICMS, double vICMSDeson, double pDif, double vICMSDif, double vICMSOp, double vBCEfet,
+                                                 double pRedBCEfet, double pICMSEfet, double vICMSEfet, double vBCSTDest, double vICMSSTDest, NFe.Classes.Servicos.Tipos.VersaoServico versao)
+        {
+            OrigemMercadoria orig = (OrigemMercadoria)Convert.ToInt16(origem);
+            Csticms cst = (Csticms)Convert.ToInt16(CST);
+
+            switch (CST) {
+                case "00":
+                    return new ICMS00 { orig = orig, CST = cst, modBC = (DeterminacaoBaseIcms)icmsmodBC, vBC = Convert.ToDecimal(icmsvBC), pICMS = Convert.ToDecimal(icmspICMS), vICMS = Convert.ToDecimal(icmsvICMS) };
+
+                case "10":
+                    ICMS10 icms10 = new ICMS10 { orig = orig, CST = cst, modBC = (DeterminacaoBaseIcms)icmsmodBC, vBC = Convert.ToDecimal(icmsvBC), pICMS = Convert.ToDecimal(icmspICMS), vICMS = Convert.ToDecimal(icmsvICMS) };
+                    icms10.modBCST = (DeterminacaoBaseIcmsSt)icmsmodBCST;
+                    if (pMVAST > 0) icms10.pMVAST = Convert.ToDecimal(pMVAST);
+                    if (pRedBCST > 0) icms10.pRedBCST = Convert.ToDecimal(pRedBCST);
+                    icms10.vBCST = Convert.ToDecimal(vBCST);
+                    icms10.pICMSST = Convert.ToDecimal(pICMSST);
+                    icms10.vICMSST = Convert.ToDecimal(vICMSST);
+                    return icms10;
+
+                case "20":
+                    ICMS20 icms20 = new ICMS20 { orig = orig, CST = cst, modBC = (DeterminacaoBaseIcms)icmsmodBC, pRedBC = Convert.ToDecimal(pRedBC), vBC = Convert.ToDecimal(icmsvBC), pICMS = Convert.ToDecimal(icmspICMS), vICMS = Convert.ToDecimal(icmsvICMS) };
+                    if (vICMSDeson > 0) icms20.vICMSDeson = Convert.ToDecimal(vICMSDeson);
+                    if (motDesICMS > 0) icms20.motDesICMS = (MotivoDesoneracaoIcms)motDesICMS;
+                    return icms20;
+
+                case "30":
+                    ICMS30 icms30 = new ICMS30 { orig = orig, CST = cst, modBCST = (DeterminacaoBaseIcmsSt)icmsmodBCST };
+                    if (pMVAST > 0) icms30.pMVAST = Convert.ToDecimal(pMVAST);
+                    if (pRedBCST > 0) icms30.pRedBCST = Convert.ToDecimal(pRedBCST);
+                    icms30.vBCST = Convert.ToDecimal(vBCST);
+                    icms30.pICMSST = Convert.ToDecimal(pICMSST);
+                    icms30.vICMSST = Convert.ToDecimal(vICMSST);
+                    if (vICMSDeson > 0) icms30.vICMSDeson = Convert.ToDecimal(vICMSDeson);
+                    if (motDesICMS > 0) icms30.motDesICMS = (MotivoDesoneracaoIcms)motDesICMS;
+                    return icms30;
+
+                case "40":
+                case "41":
+                case "50":
+                    if (vBCSTDest > 0 || vICMSSTDest > 0)
+                        return new ICMSST { orig = orig, CST = cst, vBCSTRet = Convert.ToDecimal(vBCST), vICMSSTRet = Convert.ToDecimal(vICMSST), vBCSTDest = Convert.ToDecimal(vBCSTDest), vICMSSTDest = Convert.ToDecimal(vICMSSTDest) };
+                    ICMS40 icms40 = new ICMS40 { orig = orig, CST = cst };
+                    if (vICMSDeson > 0) icms40.vICMSDeson = Convert.ToDecimal(vICMSDeson);
+                    if (motDesICMS > 0) icms40.motDesICMS = (MotivoDesoneracaoIcms)motDesICMS;
+                    return icms40;
+
+                case "51":
+                    ICMS51 icms51 = new ICMS51 { orig = orig, CST = cst, modBC = (DeterminacaoBaseIcms)icmsmodBC, pRedBC = Convert.ToDecimal(pRedBC), vBC = Convert.ToDecimal(icmsvBC), pICMS = Convert.ToDecimal(icmspICMS), vICMS = Convert.ToDecimal(icmsvICMS) };
+                    if (vICMSOp > 0) icms51.vICMSOp = Convert.ToDecimal(vICMSOp);
+                    if (pDif > 0) icms51.pDif = Convert.ToDecimal(pDif);
+                    if (vICMSDif > 0) icms51.vICMSDif = Convert.ToDecimal(vICMSDif);
+                    return icms51;
+
+                case "60":
+                    return new ICMS60 { orig = orig, CST = cst, vBCSTRet = Convert.ToDecimal(vBCST), vICMSSTRet = Convert.ToDecimal(vICMSST) };
+
+                case "70":
+                    ICMS70 icms70 = new ICMS70 { orig = orig, CST = cst, modBC = (DeterminacaoBaseIcms)icmsmodBC, pRedBC = Convert.ToDecimal(pRedBC), vBC = Convert.ToDecimal(icmsvBC), pICMS = Convert.ToDecimal(icmspICMS), vICMS = Convert.ToDecimal(icmsvICMS) };
+                    icms70.modBCST = (DeterminacaoBaseIcmsSt)icmsmodBCST;
+                    if (pMVAST > 0) icms70.pMVAST = Convert.ToDecimal(pMVAST);
+                    if (pRedBCST > 0) icms70.pRedBCST = Convert.ToDecimal(pRedBCST);
+                    icms70.vBCST = Convert.ToDecimal(vBCST);
+                    icms70.pICMSST = Convert.ToDecimal(pICMSST);
+                    icms70.vICMSST = Convert.ToDecimal(vICMSST);
+                    if (vICMSDeson > 0) icms70.vICMSDeson = Convert.ToDecimal(vICMSDeson);
+                    if (motDesICMS > 0) icms70.motDesICMS = (MotivoDesoneracaoIcms)motDesICMS;
+                    return icms70;
+
+                default:
+                    ICMS90 icms90 = new ICMS90 { orig = orig, CST = Csticms.Cst90, modBC = (DeterminacaoBaseIcms)icmsmodBC, vBC = Convert.ToDecimal(icmsvBC), pICMS = Convert.ToDecimal(icmspICMS), vICMS = Convert.ToDecimal(icmsvICMS) };
+                    if (pRedBC > 0) icms90.pRedBC = Convert.ToDecimal(pRedBC);
+                    if (vBCST > 0) {
+                        icms90.modBCST = (DeterminacaoBaseIcmsSt)icmsmodBCST;
+                        if (pMVAST > 0) icms90.pMVAST = Convert.ToDecimal(pMVAST);
+                        if (pRedBCST > 0) icms90.pRedBCST = Convert.ToDecimal(pRedBCST);
+                        icms90.vBCST = Convert.ToDecimal(vBCST);
+                        icms90.pICMSST = Convert.ToDecimal(pICMSST);
+                        icms90.vICMSST = Convert.ToDecimal(vICMSST);
+                    }
+                    if (vICMSDeson > 0) icms90.vICMSDeson = Convert.ToDecimal(vICMSDeson);
+                    if (motDesICMS > 0) icms90.motDesICMS = (MotivoDesoneracaoIcms)motDesICMS;
+                    return icms90;
+            }
+        }
+        #endregion
+
+        #region PIS, COFINS E IPI
+        protected virtual PISBasico ImpostoPIS(string CST, double vBC, double pPIS, double vPIS, double qBCProd, double vAliqProd)
+        {
+            CSTPIS cst = (CSTPIS)Convert.ToInt16(CST);
+
+            switch (CST) {
+                case "01":
+                case "02":
+                    return new PISAliq { CST = cst, vBC = Convert.ToDecimal(vBC), pPIS = Convert.ToDecimal(pPIS), vPIS = Convert.ToDecimal(vPIS) };
+                case "03":
+                    return new PISQtde { CST = cst, qBCProd = Convert.ToDecimal(qBCProd), vAliqProd = Convert.ToDecimal(vAliqProd), vPIS = Convert.ToDecimal(vPIS) };
+                case "04":
+                case "05":
+                case "06":
+                case "07":
+                case "08":
+                case "09":
+                    return new PISNT { CST = cst };
+                default:
+                    return new PISOutr { CST = cst, vBC = Convert.ToDecimal(vBC), pPIS = Convert.ToDecimal(pPIS), vPIS = Convert.ToDecimal(vPIS) };
+            }
+        }
+
+        protected virtual COFINSBasico ImpostoCOFINS(string CST, double vBC, double pCOFINS, double vCOFINS, double qBCProd, double vAliqProd)
+        {
+            CSTCOFINS cst = (CSTCOFINS)Convert.ToInt16(CST);
+
+            switch (CST) {
+                case "01":
+                case "02":
+                    return new COFINSAliq { CST = cst, vBC = Convert.ToDecimal(vBC), pCOFINS = Convert.ToDecimal(pCOFINS), vCOFINS = Convert.ToDecimal(vCOFINS) };
+                case "03":
+                    return new COFINSQtde { CST = cst, qBCProd = Convert.ToDecimal(qBCProd), vAliqProd = Convert.ToDecimal(vAliqProd), vCOFINS = Convert.ToDecimal(vCOFINS) };
+                case "04":
+                case "05":
+                case "06":
+                case "07":
+                case "08":
+                case "09":
+                    return new COFINSNT { CST = cst };
+                default:
+                    return new COFINSOutr { CST = cst, vBC = Convert.ToDecimal(vBC), pCOFINS = Convert.ToDecimal(pCOFINS), vCOFINS = Convert.ToDecimal(vCOFINS) };
+            }
+        }
+
+        protected virtual IPIBasico ImpostoIPI(string CST, double vBC, double pIPI, double vIPI, double qUnid, double vUnid)
+        {
+            CSTIPI cst = (CSTIPI)Convert.ToInt16(CST);
+
+            switch (CST) {
+                case "00":
+                case "49":
+                case "50":
+                case "99":
+                    IPITrib ipiTrib = new IPITrib { CST = cst, vIPI = Convert.ToDecimal(vIPI) };
+                    if (qUnid > 0) {
+                        ipiTrib.qUnid = Convert.ToDecimal(qUnid);
+                        ipiTrib.vUnid = Convert.ToDecimal(vUnid);
+                    } else {
+                        ipiTrib.vBC = Convert.ToDecimal(vBC);
+                        ipiTrib.pIPI = Convert.ToDecimal(pIPI);
+                    }
+                    return ipiTrib;
+                default:
+                    return new IPINT { CST = cst };
             }
         }
         #endregion

@@ -31,25 +31,16 @@ using System.Data;
 using NFe.Utils;
 using System.Text;
 using MessagingToolkit.QRCode.Codec;
-using MessagingToolkit.QRCode.Codec.Data;
 using System.Security.Policy;
 using System.Data.SqlClient;
 using NFe.Classes.Informacoes.InfRespTec;
 using DFe.Classes.Assinatura;
-using FastReport.Barcode;
 using NFe.Exceptions;
-using NFe.NenhumAso;
-using NFe.Services;
 using System.Windows.Documents;
 using NFe.Classes.Informacoes.Identificacao.Tipos;
-using NFe.Classes.Informacoes.Cana.ForDia;
-using ASINCO.ESocial;
 using System.Collections.Concurrent;
-using ASINCO.ESocial.Arquivos;
-using NFe.Classes.Informacoes.TagAux;
 using NFe.Extensions;
 using NFe.Classes.Servicos.Tipos;
-using ENum = ASINCO.ESocial.EnumeradoresESocial;
 
 namespace rennolix
 {
@@ -119,6 +110,8 @@ namespace rennolix
                     _configuracoes = new ConfiguracaoApp();
                 if (ConfiguracaoServico.Instancia != null)
                     _configuracoes.CfgServico = ConfiguracaoServico.Instancia;
+                _configuracoes.Emitente.CNPJ = config.Get<string>("CNPJEmitente", "");
+                _configuracoes.EnderecoEmitente.UF = config.Get<string>("EstadoEmitente", "");
 
                 _configuracoes.CfgServico.CSRT = config.Get<string>("RespTecCSRT", "");
 

@@ -1,0 +1,43 @@
+// Stand-in for the DFe.NET/Zeus NF-e library (NFe.Classes.Informacoes.Emitente): the <emit> block and its address.
+using System.Xml.Serialization;
+
+namespace NFe.Classes.Informacoes.Emitente
+{
+    public class emit
+    {
+        public string CNPJ { get; set; }
+        public string CPF { get; set; }
+        public string xNome { get; set; }
+        public string xFant { get; set; }
+        public enderEmit enderEmit { get; set; }
+        public string IE { get; set; }
+        public string IEST { get; set; }
+        public string IM { get; set; }
+        public string CNAE { get; set; }
+        public CRT CRT { get; set; }
+    }
+
+    public class enderEmit
+    {
+        public string xLgr { get; set; }
+        public string nro { get; set; }
+        public string xCpl { get; set; }
+        public string xBairro { get; set; }
+        public long cMun { get; set; }
+        public string xMun { get; set; }
+        public string UF { get; set; }
+        public string CEP { get; set; }
+        public int cPais { get; set; }
+        public string xPais { get; set; }
+        public long? fone { get; set; }
+
+        public bool ShouldSerializefone() => fone.HasValue;
+    }
+
+    public enum CRT
+    {
+        [XmlEnum("1")] SimplesNacional = 1,
+        [XmlEnum("2")] SimplesNacionalExcessoSublimite = 2,
+        [XmlEnum("3")] RegimeNormal = 3
+    }
+}
