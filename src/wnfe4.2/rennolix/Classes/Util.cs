@@ -1676,6 +1676,7 @@ namespace rennolix
             if (assinar)
                 if (File.Exists(sPathXML))
                 {
+                    AssinarArquivoXML(sPathXML, IDNFe);
                 }
 
             return IDNFe;
