@@ -43,7 +43,7 @@ namespace rennolix.Tests
         }
 
         [Fact]
-        public void EmailComAnexosChegaAoServidor()
+        public async Task EmailComAnexosChegaAoServidor()
         {
             string pasta = Ambiente.NovaPasta();
             var util = Ambiente.Configurar(pasta);
@@ -57,8 +57,8 @@ namespace rennolix.Tests
 
             Assert.True(util.EmailEnviar("cliente@teste.example", "NF-e 123", "Segue a nota fiscal.", ref anexos, ref copias));
 
-            Assert.True(recebido.Wait(TimeSpan.FromSeconds(20)));
-            string mensagem = recebido.Result;
+            Assert.Same(recebido, await Task.WhenAny(recebido, Task.Delay(TimeSpan.FromSeconds(20))));
+            string mensagem = await recebido;
             Assert.Contains("Subject: NF-e 123", mensagem);
             Assert.Contains("To: cliente@teste.example", mensagem);
             Assert.Contains("contador@empresa.example", mensagem);

@@ -21,7 +21,7 @@ namespace rennolix.Tests
             string[] ide = Vetor(30, "35", "1234", "VENDA", "0", "55", "1", "321", "2026-12-10T10:00:00-03:00", "", "1", "3550308", "1", "1", "", "", "", "", "1", "0", "1");
             ide[28] = "rennolix 1.0";
             ide[29] = "0";
-            string[] emit = Vetor(15, "EMPRESA AÇÃO & CIA LTDA", "AÇÃO", "RUA SÃO JOÃO", "100", "", "CENTRO", "3550308", "SAO PAULO", "01001000",
+            string[] emit = Vetor(15, "EMPRESA AÇÃO & CIA LTDA", new string('F', 70), "RUA SÃO JOÃO", "100", "", "CENTRO", "3550308", "SAO PAULO", "01001000",
                 "(11) 3333-4444", "111.222.333.444", "", "", "", "3");
             string[] dest = Vetor(45, "11.222.333/0001-81", "CLIENTE TESTE", "AV BRASIL", "200", "", "JARDIM", "3550308", "SAO PAULO", "SP", "01310-100",
                 "1058", "BRASIL", "", "", "", "cliente@teste.example", "9", "", "0");
@@ -54,6 +54,7 @@ namespace rennolix.Tests
             Assert.Equal(321, nota.ide.nNF);
             Assert.Equal(Ambiente.CnpjEmitente, nota.emit.CNPJ);
             Assert.Equal("EMPRESA ACAO e CIA LTDA", nota.emit.xNome);
+            Assert.Equal(new string('F', 60), nota.emit.xFant);
             Assert.Equal("RUA SAO JOAO", nota.emit.enderEmit.xLgr);
             Assert.Equal(1133334444, nota.emit.enderEmit.fone);
             Assert.Equal("111222333444", nota.emit.IE);
