@@ -2,7 +2,6 @@
 using System;
 using System.Xml.Serialization;
 using DFe.Classes.Flags;
-using NFe.Classes.Servicos;
 
 namespace NFe.Classes.Protocolo
 {
@@ -29,7 +28,7 @@ namespace NFe.Classes.Protocolo
         public DateTimeOffset dhRecbto { get; set; }
 
         [XmlElement("dhRecbto")]
-        public string ProxydhRecbto { get => DataHoraXml.Texto(dhRecbto); set => dhRecbto = DataHoraXml.Ler(value) ?? default; }
+        public string ProxydhRecbto { get => Informacoes.FormatoXml.DataHora(dhRecbto); set => dhRecbto = Informacoes.FormatoXml.DataHora(value) ?? default; }
 
         public string nProt { get; set; }
 

@@ -28,7 +28,7 @@ namespace NFe.Classes.Servicos.Consulta
         public DateTimeOffset dhRecbto { get; set; }
 
         [XmlElement("dhRecbto")]
-        public string ProxydhRecbto { get => DataHoraXml.Texto(dhRecbto); set => dhRecbto = DataHoraXml.Ler(value) ?? default; }
+        public string ProxydhRecbto { get => Informacoes.FormatoXml.DataHora(dhRecbto); set => dhRecbto = Informacoes.FormatoXml.DataHora(value) ?? default; }
 
         public string chNFe { get; set; }
 

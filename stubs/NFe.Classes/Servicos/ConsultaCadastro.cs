@@ -35,7 +35,7 @@ namespace NFe.Classes.Servicos.ConsultaCadastro
         public DateTimeOffset dhCons { get; set; }
 
         [XmlElement("dhCons")]
-        public string ProxydhCons { get => DataHoraXml.Texto(dhCons); set => dhCons = DataHoraXml.Ler(value) ?? default; }
+        public string ProxydhCons { get => Informacoes.FormatoXml.DataHora(dhCons); set => dhCons = Informacoes.FormatoXml.DataHora(value) ?? default; }
 
         public Estado cUF { get; set; }
     }

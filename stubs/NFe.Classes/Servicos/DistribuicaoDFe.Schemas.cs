@@ -27,7 +27,7 @@ namespace NFe.Classes.Servicos.DistribuicaoDFe.Schemas
         public DateTimeOffset dhRecbto { get; set; }
 
         [XmlElement("dhRecbto")]
-        public string ProxydhRecbto { get => DataHoraXml.Texto(dhRecbto); set => dhRecbto = DataHoraXml.Ler(value) ?? default; }
+        public string ProxydhRecbto { get => Informacoes.FormatoXml.DataHora(dhRecbto); set => dhRecbto = Informacoes.FormatoXml.DataHora(value) ?? default; }
 
         public string nProt { get; set; }
 
@@ -48,7 +48,7 @@ namespace NFe.Classes.Servicos.DistribuicaoDFe.Schemas
         public DateTimeOffset dhEvento { get; set; }
 
         [XmlElement("dhEvento")]
-        public string ProxydhEvento { get => DataHoraXml.Texto(dhEvento); set => dhEvento = DataHoraXml.Ler(value) ?? default; }
+        public string ProxydhEvento { get => Informacoes.FormatoXml.DataHora(dhEvento); set => dhEvento = Informacoes.FormatoXml.DataHora(value) ?? default; }
 
         public int tpEvento { get; set; }
 
@@ -60,7 +60,7 @@ namespace NFe.Classes.Servicos.DistribuicaoDFe.Schemas
         public DateTimeOffset dhRecbto { get; set; }
 
         [XmlElement("dhRecbto")]
-        public string ProxydhRecbto { get => DataHoraXml.Texto(dhRecbto); set => dhRecbto = DataHoraXml.Ler(value) ?? default; }
+        public string ProxydhRecbto { get => Informacoes.FormatoXml.DataHora(dhRecbto); set => dhRecbto = Informacoes.FormatoXml.DataHora(value) ?? default; }
 
         public string nProt { get; set; }
     }

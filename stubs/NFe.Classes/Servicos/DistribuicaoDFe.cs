@@ -23,7 +23,7 @@ namespace NFe.Classes.Servicos.DistribuicaoDFe
         public DateTimeOffset dhResp { get; set; }
 
         [XmlElement("dhResp")]
-        public string ProxydhResp { get => DataHoraXml.Texto(dhResp); set => dhResp = DataHoraXml.Ler(value) ?? default; }
+        public string ProxydhResp { get => Informacoes.FormatoXml.DataHora(dhResp); set => dhResp = Informacoes.FormatoXml.DataHora(value) ?? default; }
 
         [XmlArray("loteDistDFeInt")]
         [XmlArrayItem("docZip")]

@@ -63,7 +63,7 @@ namespace NFe.Classes.Servicos.Evento
         public DateTime dhRegEvento { get; set; }
 
         [XmlElement("dhRegEvento")]
-        public string ProxydhRegEvento { get => DataHoraXml.Texto(dhRegEvento); set => dhRegEvento = DataHoraXml.Ler(value)?.DateTime ?? default; }
+        public string ProxydhRegEvento { get => Informacoes.FormatoXml.DataHora(dhRegEvento); set => dhRegEvento = Informacoes.FormatoXml.DataHora(value)?.DateTime ?? default; }
 
         public string nProt { get; set; }
     }
@@ -93,7 +93,7 @@ namespace NFe.Classes.Servicos.Evento
         public DateTimeOffset dhEvento { get; set; }
 
         [XmlElement("dhEvento")]
-        public string ProxydhEvento { get => DataHoraXml.Texto(dhEvento); set => dhEvento = DataHoraXml.Ler(value) ?? default; }
+        public string ProxydhEvento { get => Informacoes.FormatoXml.DataHora(dhEvento); set => dhEvento = Informacoes.FormatoXml.DataHora(value) ?? default; }
 
         public int tpEvento { get; set; }
 

@@ -46,6 +46,6 @@ namespace NFe.Classes.Servicos.Inutilizacao
         public DateTimeOffset dhRecbto { get; set; }
 
         [XmlElement("dhRecbto")]
-        public string ProxydhRecbto { get => DataHoraXml.Texto(dhRecbto); set => dhRecbto = DataHoraXml.Ler(value) ?? default; }
+        public string ProxydhRecbto { get => Informacoes.FormatoXml.DataHora(dhRecbto); set => dhRecbto = Informacoes.FormatoXml.DataHora(value) ?? default; }
     }
 }

@@ -29,7 +29,7 @@ namespace NFe.Classes.Servicos.Recepcao.Retorno
         public DateTimeOffset dhRecbto { get; set; }
 
         [XmlElement("dhRecbto")]
-        public string ProxydhRecbto { get => DataHoraXml.Texto(dhRecbto); set => dhRecbto = DataHoraXml.Ler(value) ?? default; }
+        public string ProxydhRecbto { get => Informacoes.FormatoXml.DataHora(dhRecbto); set => dhRecbto = Informacoes.FormatoXml.DataHora(value) ?? default; }
 
         public protNFe protNFe { get; set; }
     }

@@ -26,7 +26,7 @@ namespace NFe.Classes.Servicos.Status
         public DateTimeOffset dhRecbto { get; set; }
 
         [XmlElement("dhRecbto")]
-        public string ProxydhRecbto { get => DataHoraXml.Texto(dhRecbto); set => dhRecbto = DataHoraXml.Ler(value) ?? default; }
+        public string ProxydhRecbto { get => Informacoes.FormatoXml.DataHora(dhRecbto); set => dhRecbto = Informacoes.FormatoXml.DataHora(value) ?? default; }
 
         public int? tMed { get; set; }
 
@@ -36,7 +36,7 @@ namespace NFe.Classes.Servicos.Status
         public DateTimeOffset? dhRetorno { get; set; }
 
         [XmlElement("dhRetorno")]
-        public string ProxydhRetorno { get => DataHoraXml.Texto(dhRetorno); set => dhRetorno = DataHoraXml.Ler(value); }
+        public string ProxydhRetorno { get => Informacoes.FormatoXml.DataHora(dhRetorno); set => dhRetorno = Informacoes.FormatoXml.DataHora(value); }
 
         public string xObs { get; set; }
     }
