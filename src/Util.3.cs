@@ -158,7 +158,7 @@ namespace rennolix
                     cStat = retEnvio.cStat;
                     xMotivo = retEnvio.xMotivo;
 
-                    if (sincrono != 0)
+                    if (sincrono != 0 && retEnvio.protNFe != null)
                     {
                         cStat = retEnvio.protNFe.infProt.cStat;
                         xMotivo = retEnvio.protNFe.infProt.xMotivo;

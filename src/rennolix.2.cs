@@ -298,7 +298,8 @@ namespace rennolix
                                     this.retornotpNF[i] = resNFe.tpNF.ToString();
                                     this.retornovNF[i] = resNFe.vNF.ToString();
                                     this.retornoxNome[i] = resNFe.xNome;
-                                    this.retornodhEmi[i] = resNFe.dhRecbto.ToString("dd/MM/yyyy");
+                                    this.retornodhEmi[i] = resNFe.dhEmi.ToString("dd/MM/yyyy");
+                                    this.retornodhRecbto[i] = resNFe.dhRecbto.ToString("dd/MM/yyyy");
                                     this.retornocSitNFe[i] = resNFe.cSitNFe.ToString();
                                     this.retornocSitConf[i] = resNFe.nProt.ToString();
                                     this.retornodigVal[i] = resNFe.digVal;
@@ -317,7 +318,7 @@ namespace rennolix
                                     this.retornoCNPJ[i] = procNFe.NFe.infNFe.emit.CNPJ.ZeroFill(14);
                                     this.retornocSitConf[i] = procNFe.protNFe.infProt.nProt.ToString();
                                     this.retornocSitNFe[i] = "1";
-                                    this.retornodhEmi[i] = procNFe.protNFe.infProt.dhRecbto.ToString();
+                                    this.retornodhEmi[i] = procNFe.NFe.infNFe.ide.dhEmi.ToString();
                                     this.retornodhRecbto[i] = procNFe.protNFe.infProt.dhRecbto.ToString();
                                     this.retornodigVal[i] = procNFe.protNFe.infProt.digVal;
                                     this.retornoIE[i] = procNFe.NFe.infNFe.emit.IE;

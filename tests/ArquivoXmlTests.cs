@@ -49,6 +49,10 @@ namespace rennolix.Tests
             Assert.False(File.Exists(arquivo));
             Assert.True(File.Exists(Path.Combine(pasta, "arquivos", "gerados", chave + ".xml")));
 
+            // Already in the generated folder (as GerarXML leaves it): signed where it is.
+            Assert.Equal("NFe número 123 assinada com sucesso!", util.AssinarArquivoXML(pasta + @"\arquivos\gerados\" + chave + ".xml", chave));
+            Assert.True(File.Exists(Path.Combine(pasta, "arquivos", "gerados", chave + ".xml")));
+
             ConfiguracaoServico.Instancia.Certificado.Senha = "errada";
             var ex = Assert.Throws<NFeException>(() => util.AssinarArquivoXML(pasta + @"\arquivos\gerados\" + chave + ".xml", chave));
             Assert.Contains("Erro ao Assinar XML", ex.Message);
@@ -77,10 +81,12 @@ namespace rennolix.Tests
         {
             var util = Ambiente.Configurar(Ambiente.NovaPasta());
             var certificado = new X509Certificate2(Ambiente.Certificado, Ambiente.Senha);
+            var vencido = new X509Certificate2(Path.Combine(Ambiente.Dados, "certificado-vencido.cer"));
             // CertDigital opens the store "MY": Windows ignores the case, Mono keeps one folder per spelling.
             var repositorio = new X509Store("MY", StoreLocation.CurrentUser);
             repositorio.Open(OpenFlags.ReadWrite);
             repositorio.Add(certificado);
+            repositorio.Add(vencido);
             try
             {
                 var cert = new CertDigital();
@@ -88,6 +94,8 @@ namespace rennolix.Tests
                 Assert.Equal(certificado.Thumbprint, cert.BuscaNroSerie(certificado.SerialNumber).Thumbprint);
                 Assert.Equal(IntPtr.Zero, cert.BuscaNroSerie("0123456789").Handle);
                 Assert.Equal(IntPtr.Zero, cert.BuscaNome("CN=OUTRA EMPRESA:99999999000191").Handle);
+                Assert.Equal(IntPtr.Zero, cert.BuscaNome(vencido.Subject).Handle);
+                Assert.Equal(IntPtr.Zero, cert.BuscaNroSerie(vencido.SerialNumber).Handle);
 
                 ConfiguracaoServico.Instancia.Certificado.TipoCertificado = TipoCertificado.A1Repositorio;
                 ConfiguracaoServico.Instancia.Certificado.Serial = "0123456789";
@@ -97,6 +105,7 @@ namespace rennolix.Tests
             finally
             {
                 repositorio.Remove(certificado);
+                repositorio.Remove(vencido);
                 repositorio.Close();
             }
         }

@@ -81,6 +81,23 @@ namespace rennolix.Tests
         }
 
         [Theory]
+        [InlineData("00", true, false)]
+        [InlineData("10", true, true)]
+        [InlineData("20", true, false)]
+        [InlineData("30", false, true)]
+        [InlineData("51", true, false)]
+        [InlineData("70", true, true)]
+        [InlineData("90", true, true)]
+        public void FcpDoItemEntraNoGrupoDoIcms(string cst, bool fcp, bool fcpSt)
+        {
+            var grupo = IcmsDoItem(3, 0, cst, 0, 2);
+            if (fcp)
+                Assert.Equal(2m, grupo.GetType().GetProperty("vFCP").GetValue(grupo));
+            if (fcpSt)
+                Assert.Equal(0.8m, grupo.GetType().GetProperty("vFCPST").GetValue(grupo));
+        }
+
+        [Theory]
         [InlineData("101", typeof(ICMSSN101))]
         [InlineData("103", typeof(ICMSSN102))]
         [InlineData("201", typeof(ICMSSN201))]
@@ -116,7 +133,11 @@ namespace rennolix.Tests
             var imposto = util.nfe.infNFe.det[0].imposto;
             Assert.IsType<PISOutr>(imposto.PIS.TipoPIS);
             Assert.Equal(0.65m, imposto.PISST.vPIS);
+            Assert.Equal(100m, imposto.PISST.vBC);
+            Assert.Equal(0.65m, imposto.PISST.pPIS);
             Assert.Equal(3m, imposto.COFINSST.vCOFINS);
+            Assert.Equal(100m, imposto.COFINSST.vBC);
+            Assert.Equal(3m, imposto.COFINSST.pCOFINS);
             Assert.IsType<IPITrib>(imposto.IPI.TipoIPI);
         }
 
@@ -132,11 +153,11 @@ namespace rennolix.Tests
             Assert.Contains("Erro ao Gerar Bloco de Identificação", ex.Message);
         }
 
-        private static ICMSBasico IcmsDoItem(int crt, int consumidorFinal, string cst, double vBCSTDest)
+        private static ICMSBasico IcmsDoItem(int crt, int consumidorFinal, string cst, double vBCSTDest, double fcp = 0)
         {
             var util = Ambiente.Configurar(Ambiente.NovaPasta());
             Ambiente.IniciarNota(util, 55, crt, consumidorFinal);
-            Ambiente.Item(util, 1, cst, 100, 40, 7.2, vBCSTDest);
+            Ambiente.Item(util, 1, cst, 100, 40, 7.2, vBCSTDest, fcp);
             string alerta = "", erro = "";
             util.GerarItensIncluir(ref alerta, ref erro);
             return util.nfe.infNFe.det[0].imposto.ICMS.TipoICMS;

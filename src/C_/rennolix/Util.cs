@@ -467,7 +467,7 @@ namespace rennolix
                     {
                         arquivoXML = "C:\\xml.xml";
 
-                        StreamWriter sw = new StreamWriter(arquivoXML);
+                        StreamWriter sw = new StreamWriter(arquivoXML, false, Encoding.GetEncoding(1252));
                         sw.WriteLine(pathArquivo);
                         sw.Close();
                     }
@@ -538,7 +538,7 @@ namespace rennolix
                 string caminho = pathArquivo.Substring(0, pathArquivo.LastIndexOf(@"\") + 1).Trim();
                 String nome = pathArquivo.Substring(pathArquivo.LastIndexOf(@"\") + 1, pathArquivo.Length - 4 - (pathArquivo.LastIndexOf(@"\") + 1)).Trim();
 
-                if (pathArquivo != caminho + @"\gerados\" + nome + ".xml")
+                if (!caminho.EndsWith(@"\gerados\")) // já na pasta gerados: fica onde está
                 {
                     if (File.Exists(caminho + @"\gerados\" + nome + ".xml"))
                         File.Delete(caminho + @"\gerados\" + nome + ".xml");

@@ -88,8 +88,8 @@ namespace rennolix
                         COFINSST cofinsST = new NFe.Classes.Informacoes.Detalhe.Tributacao.Federal.COFINSST();
                         //Verifica se é em Reais
                         if (cofinsqBCProd == 0) {
-                            cofinsST.vBC = 0;
-                            cofinsST.pCOFINS = 0;
+                            cofinsST.vBC = System.Convert.ToDecimal(cofinsvBC);
+                            cofinsST.pCOFINS = System.Convert.ToDecimal(pCOFINS);
                         } else {
                             cofinsST.qBCProd = System.Convert.ToDecimal(cofinsqBCProd);
                             cofinsST.vAliqProd = System.Convert.ToDecimal(cofinsvAliqProd);
@@ -109,8 +109,8 @@ namespace rennolix
                         PISST pisST = new NFe.Classes.Informacoes.Detalhe.Tributacao.Federal.PISST();
                         //Verifica se é em Reais
                         if (pisqBCProd == 0) {
-                            pisST.vBC = 0;
-                            pisST.pPIS = 0;
+                            pisST.vBC = System.Convert.ToDecimal(pisvBC);
+                            pisST.pPIS = System.Convert.ToDecimal(pPIS);
                         } else {
                             pisST.qBCProd = System.Convert.ToDecimal(pisqBCProd);
                             pisST.vAliqProd = System.Convert.ToDecimal(pisvAliqProd);
@@ -410,7 +410,12 @@ namespace rennolix
 
             switch (CST) {
                 case "00":
-                    return new ICMS00 { orig = orig, CST = cst, modBC = (DeterminacaoBaseIcms)icmsmodBC, vBC = Convert.ToDecimal(icmsvBC), pICMS = Convert.ToDecimal(icmspICMS), vICMS = Convert.ToDecimal(icmsvICMS) };
+                    ICMS00 icms00 = new ICMS00 { orig = orig, CST = cst, modBC = (DeterminacaoBaseIcms)icmsmodBC, vBC = Convert.ToDecimal(icmsvBC), pICMS = Convert.ToDecimal(icmspICMS), vICMS = Convert.ToDecimal(icmsvICMS) };
+                    if (pFCP > 0) {
+                        icms00.pFCP = Convert.ToDecimal(pFCP);
+                        icms00.vFCP = Convert.ToDecimal(vFCP);
+                    }
+                    return icms00;
 
                 case "10":
                     ICMS10 icms10 = new ICMS10 { orig = orig, CST = cst, modBC = (DeterminacaoBaseIcms)icmsmodBC, vBC = Convert.ToDecimal(icmsvBC), pICMS = Convert.ToDecimal(icmspICMS), vICMS = Convert.ToDecimal(icmsvICMS) };
@@ -420,12 +425,27 @@ namespace rennolix
                     icms10.vBCST = Convert.ToDecimal(vBCST);
                     icms10.pICMSST = Convert.ToDecimal(pICMSST);
                     icms10.vICMSST = Convert.ToDecimal(vICMSST);
+                    if (vBCFCP > 0) {
+                        icms10.vBCFCP = Convert.ToDecimal(vBCFCP);
+                        icms10.pFCP = Convert.ToDecimal(pFCP);
+                        icms10.vFCP = Convert.ToDecimal(vFCP);
+                    }
+                    if (vBCFCPST > 0) {
+                        icms10.vBCFCPST = Convert.ToDecimal(vBCFCPST);
+                        icms10.pFCPST = Convert.ToDecimal(pFCPST);
+                        icms10.vFCPST = Convert.ToDecimal(vFCPST);
+                    }
                     return icms10;
 
                 case "20":
                     ICMS20 icms20 = new ICMS20 { orig = orig, CST = cst, modBC = (DeterminacaoBaseIcms)icmsmodBC, pRedBC = Convert.ToDecimal(pRedBC), vBC = Convert.ToDecimal(icmsvBC), pICMS = Convert.ToDecimal(icmspICMS), vICMS = Convert.ToDecimal(icmsvICMS) };
                     if (vICMSDeson > 0) icms20.vICMSDeson = Convert.ToDecimal(vICMSDeson);
                     if (motDesICMS > 0) icms20.motDesICMS = (MotivoDesoneracaoIcms)motDesICMS;
+                    if (vBCFCP > 0) {
+                        icms20.vBCFCP = Convert.ToDecimal(vBCFCP);
+                        icms20.pFCP = Convert.ToDecimal(pFCP);
+                        icms20.vFCP = Convert.ToDecimal(vFCP);
+                    }
                     return icms20;
 
                 case "30":
@@ -437,6 +457,11 @@ namespace rennolix
                     icms30.vICMSST = Convert.ToDecimal(vICMSST);
                     if (vICMSDeson > 0) icms30.vICMSDeson = Convert.ToDecimal(vICMSDeson);
                     if (motDesICMS > 0) icms30.motDesICMS = (MotivoDesoneracaoIcms)motDesICMS;
+                    if (vBCFCPST > 0) {
+                        icms30.vBCFCPST = Convert.ToDecimal(vBCFCPST);
+                        icms30.pFCPST = Convert.ToDecimal(pFCPST);
+                        icms30.vFCPST = Convert.ToDecimal(vFCPST);
+                    }
                     return icms30;
 
                 case "40":
@@ -454,6 +479,11 @@ namespace rennolix
                     if (vICMSOp > 0) icms51.vICMSOp = Convert.ToDecimal(vICMSOp);
                     if (pDif > 0) icms51.pDif = Convert.ToDecimal(pDif);
                     if (vICMSDif > 0) icms51.vICMSDif = Convert.ToDecimal(vICMSDif);
+                    if (vBCFCP > 0) {
+                        icms51.vBCFCP = Convert.ToDecimal(vBCFCP);
+                        icms51.pFCP = Convert.ToDecimal(pFCP);
+                        icms51.vFCP = Convert.ToDecimal(vFCP);
+                    }
                     return icms51;
 
                 case "60":
@@ -469,6 +499,16 @@ namespace rennolix
                     icms70.vICMSST = Convert.ToDecimal(vICMSST);
                     if (vICMSDeson > 0) icms70.vICMSDeson = Convert.ToDecimal(vICMSDeson);
                     if (motDesICMS > 0) icms70.motDesICMS = (MotivoDesoneracaoIcms)motDesICMS;
+                    if (vBCFCP > 0) {
+                        icms70.vBCFCP = Convert.ToDecimal(vBCFCP);
+                        icms70.pFCP = Convert.ToDecimal(pFCP);
+                        icms70.vFCP = Convert.ToDecimal(vFCP);
+                    }
+                    if (vBCFCPST > 0) {
+                        icms70.vBCFCPST = Convert.ToDecimal(vBCFCPST);
+                        icms70.pFCPST = Convert.ToDecimal(pFCPST);
+                        icms70.vFCPST = Convert.ToDecimal(vFCPST);
+                    }
                     return icms70;
 
                 default:
@@ -484,6 +524,16 @@ namespace rennolix
                     }
                     if (vICMSDeson > 0) icms90.vICMSDeson = Convert.ToDecimal(vICMSDeson);
                     if (motDesICMS > 0) icms90.motDesICMS = (MotivoDesoneracaoIcms)motDesICMS;
+                    if (vBCFCP > 0) {
+                        icms90.vBCFCP = Convert.ToDecimal(vBCFCP);
+                        icms90.pFCP = Convert.ToDecimal(pFCP);
+                        icms90.vFCP = Convert.ToDecimal(vFCP);
+                    }
+                    if (vBCFCPST > 0) {
+                        icms90.vBCFCPST = Convert.ToDecimal(vBCFCPST);
+                        icms90.pFCPST = Convert.ToDecimal(pFCPST);
+                        icms90.vFCPST = Convert.ToDecimal(vFCPST);
+                    }
                     return icms90;
             }
         }

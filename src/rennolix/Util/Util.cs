@@ -141,8 +141,8 @@ namespace rennolix
                         arquivoR.WriteLine(@"               <c10_valorTotal>" + nfeCarregada.NFe.infNFe.total.ICMSTot.vICMSUFDest.ToString().Replace(",", ".") + @"</c10_valorTotal>");
                         arquivoR.WriteLine(@"               <c14_dataVencimento>" + DateTime.Now.ToString("yyyy-MM-dd") + @"</c14_dataVencimento>");
                         arquivoR.WriteLine(@"               <c15_convenio>546456</c15_convenio>");
-                        arquivoR.WriteLine(@"               <c16_razaoSocialEmitente>" + nfeCarregada.NFe.infNFe.emit.xNome + @"</c16_razaoSocialEmitente>");
-                        arquivoR.WriteLine(@"               <c18_enderecoEmitente>" + nfeCarregada.NFe.infNFe.emit.enderEmit.xLgr + @"</c18_enderecoEmitente>");
+                        arquivoR.WriteLine(@"               <c16_razaoSocialEmitente>" + System.Security.SecurityElement.Escape(nfeCarregada.NFe.infNFe.emit.xNome) + @"</c16_razaoSocialEmitente>");
+                        arquivoR.WriteLine(@"               <c18_enderecoEmitente>" + System.Security.SecurityElement.Escape(nfeCarregada.NFe.infNFe.emit.enderEmit.xLgr) + @"</c18_enderecoEmitente>");
                         arquivoR.WriteLine(@"               <c19_municipioEmitente>" + nfeCarregada.NFe.infNFe.emit.enderEmit.cMun.ToString().Right(5) + @"</c19_municipioEmitente>");
                         arquivoR.WriteLine(@"               <c20_ufEnderecoEmitente>" + nfeCarregada.NFe.infNFe.emit.enderEmit.UF + @"</c20_ufEnderecoEmitente>");
                         arquivoR.WriteLine(@"               <c21_cepEmitente>" + nfeCarregada.NFe.infNFe.emit.enderEmit.CEP + @"</c21_cepEmitente>");
@@ -165,7 +165,7 @@ namespace rennolix
                         }
                         if (nfeCarregada.NFe.infNFe.dest.IE != null)
                             arquivoR.WriteLine(@"               <c36_inscricaoEstadualDestinatario>" + nfeCarregada.NFe.infNFe.dest.IE + @"</c36_inscricaoEstadualDestinatario>");
-                        arquivoR.WriteLine(@"               <c37_razaoSocialDestinatario>" + nfeCarregada.NFe.infNFe.dest.xNome + @"</c37_razaoSocialDestinatario>");
+                        arquivoR.WriteLine(@"               <c37_razaoSocialDestinatario>" + System.Security.SecurityElement.Escape(nfeCarregada.NFe.infNFe.dest.xNome) + @"</c37_razaoSocialDestinatario>");
                         arquivoR.WriteLine(@"               <c38_municipioDestinatario>" + nfeCarregada.NFe.infNFe.dest.enderDest.cMun.ToString().Right(5) + @"</c38_municipioDestinatario>");
                         #endregion
 
@@ -547,14 +547,15 @@ namespace rennolix
                                 guiaGNRE.Guias.Reservado = msgRetorno.resultado.Substring(1126, 126).Trim();
 
                             }
-                            if (msgRetorno.resultado.Substring(1252, 1) == "2") //--> 2 = Guias Rejeitadas
+                            int r = guiaGNRE.Guias != null ? 1252 : 28; //--> registro de rejeição após a guia, ou logo após o cabeçalho
+                            if (msgRetorno.resultado.Substring(r, 1) == "2") //--> 2 = Guias Rejeitadas
                             {
                                 guiaGNRE.GuiasRejeicao = new NFe.Classes.GNRE.GuiaGNRE_GuiasRejeicao();
-                                guiaGNRE.GuiasRejeicao.Identificador = msgRetorno.resultado.Substring(1252, 1);
-                                guiaGNRE.GuiasRejeicao.SequencialGuia = msgRetorno.resultado.Substring(1253, 4);
-                                guiaGNRE.GuiasRejeicao.NomeCampo = msgRetorno.resultado.Substring(1257, 30).Trim();
-                                guiaGNRE.GuiasRejeicao.CodMotivoRejeicao = msgRetorno.resultado.Substring(1287, 3).Trim();
-                                guiaGNRE.GuiasRejeicao.DescMotivoRejeicao = msgRetorno.resultado.Substring(1290, 355).Trim();
+                                guiaGNRE.GuiasRejeicao.Identificador = msgRetorno.resultado.Substring(r, 1);
+                                guiaGNRE.GuiasRejeicao.SequencialGuia = msgRetorno.resultado.Substring(r + 1, 4);
+                                guiaGNRE.GuiasRejeicao.NomeCampo = msgRetorno.resultado.Substring(r + 5, 30).Trim();
+                                guiaGNRE.GuiasRejeicao.CodMotivoRejeicao = msgRetorno.resultado.Substring(r + 35, 3).Trim();
+                                guiaGNRE.GuiasRejeicao.DescMotivoRejeicao = msgRetorno.resultado.Substring(r + 38, 355).Trim();
                             }
                         }
 

@@ -1,4 +1,4 @@
-// Stand-in for the DFe.NET/Zeus NF-e library (NFe.Classes.Informacoes.Detalhe.Tributacao.Estadual): the <ICMS> groups and <ICMSUFDest>, with the fields GeraXMLArray writes for each.
+// Stand-in for the DFe.NET/Zeus NF-e library (NFe.Classes.Informacoes.Detalhe.Tributacao.Estadual): the <ICMS> groups and <ICMSUFDest>, with the fields GeraXMLArray writes and Util sets for each.
 using System.Xml.Serialization;
 using NFe.Classes.Informacoes.Detalhe.Tributacao.Estadual.Tipos;
 
@@ -38,6 +38,11 @@ namespace NFe.Classes.Informacoes.Detalhe.Tributacao.Estadual
         public decimal vBC { get; set; }
         public decimal pICMS { get; set; }
         public decimal vICMS { get; set; }
+        public decimal? pFCP { get; set; }
+        public decimal? vFCP { get; set; }
+
+        public bool ShouldSerializepFCP() => pFCP.HasValue;
+        public bool ShouldSerializevFCP() => vFCP.HasValue;
     }
 
     public class ICMS10 : ICMSBasico
@@ -48,15 +53,27 @@ namespace NFe.Classes.Informacoes.Detalhe.Tributacao.Estadual
         public decimal vBC { get; set; }
         public decimal pICMS { get; set; }
         public decimal vICMS { get; set; }
+        public decimal? vBCFCP { get; set; }
+        public decimal? pFCP { get; set; }
+        public decimal? vFCP { get; set; }
         public DeterminacaoBaseIcmsSt modBCST { get; set; }
         public decimal? pMVAST { get; set; }
         public decimal? pRedBCST { get; set; }
         public decimal vBCST { get; set; }
         public decimal pICMSST { get; set; }
         public decimal vICMSST { get; set; }
+        public decimal? vBCFCPST { get; set; }
+        public decimal? pFCPST { get; set; }
+        public decimal? vFCPST { get; set; }
 
         public bool ShouldSerializepMVAST() => pMVAST.HasValue;
         public bool ShouldSerializepRedBCST() => pRedBCST.HasValue;
+        public bool ShouldSerializevBCFCP() => vBCFCP.HasValue;
+        public bool ShouldSerializepFCP() => pFCP.HasValue;
+        public bool ShouldSerializevFCP() => vFCP.HasValue;
+        public bool ShouldSerializevBCFCPST() => vBCFCPST.HasValue;
+        public bool ShouldSerializepFCPST() => pFCPST.HasValue;
+        public bool ShouldSerializevFCPST() => vFCPST.HasValue;
     }
 
     public class ICMS20 : ICMSBasico
@@ -68,11 +85,17 @@ namespace NFe.Classes.Informacoes.Detalhe.Tributacao.Estadual
         public decimal vBC { get; set; }
         public decimal pICMS { get; set; }
         public decimal vICMS { get; set; }
+        public decimal? vBCFCP { get; set; }
+        public decimal? pFCP { get; set; }
+        public decimal? vFCP { get; set; }
         public decimal? vICMSDeson { get; set; }
         public MotivoDesoneracaoIcms? motDesICMS { get; set; }
 
         public bool ShouldSerializevICMSDeson() => vICMSDeson.HasValue;
         public bool ShouldSerializemotDesICMS() => motDesICMS.HasValue;
+        public bool ShouldSerializevBCFCP() => vBCFCP.HasValue;
+        public bool ShouldSerializepFCP() => pFCP.HasValue;
+        public bool ShouldSerializevFCP() => vFCP.HasValue;
     }
 
     public class ICMS30 : ICMSBasico
@@ -85,6 +108,9 @@ namespace NFe.Classes.Informacoes.Detalhe.Tributacao.Estadual
         public decimal vBCST { get; set; }
         public decimal pICMSST { get; set; }
         public decimal vICMSST { get; set; }
+        public decimal? vBCFCPST { get; set; }
+        public decimal? pFCPST { get; set; }
+        public decimal? vFCPST { get; set; }
         public decimal? vICMSDeson { get; set; }
         public MotivoDesoneracaoIcms? motDesICMS { get; set; }
 
@@ -92,6 +118,9 @@ namespace NFe.Classes.Informacoes.Detalhe.Tributacao.Estadual
         public bool ShouldSerializepRedBCST() => pRedBCST.HasValue;
         public bool ShouldSerializevICMSDeson() => vICMSDeson.HasValue;
         public bool ShouldSerializemotDesICMS() => motDesICMS.HasValue;
+        public bool ShouldSerializevBCFCPST() => vBCFCPST.HasValue;
+        public bool ShouldSerializepFCPST() => pFCPST.HasValue;
+        public bool ShouldSerializevFCPST() => vFCPST.HasValue;
     }
 
     public class ICMS40 : ICMSBasico
@@ -117,10 +146,16 @@ namespace NFe.Classes.Informacoes.Detalhe.Tributacao.Estadual
         public decimal? pDif { get; set; }
         public decimal? vICMSDif { get; set; }
         public decimal vICMS { get; set; }
+        public decimal? vBCFCP { get; set; }
+        public decimal? pFCP { get; set; }
+        public decimal? vFCP { get; set; }
 
         public bool ShouldSerializevICMSOp() => vICMSOp.HasValue;
         public bool ShouldSerializepDif() => pDif.HasValue;
         public bool ShouldSerializevICMSDif() => vICMSDif.HasValue;
+        public bool ShouldSerializevBCFCP() => vBCFCP.HasValue;
+        public bool ShouldSerializepFCP() => pFCP.HasValue;
+        public bool ShouldSerializevFCP() => vFCP.HasValue;
     }
 
     public class ICMS60 : ICMSBasico
@@ -140,12 +175,18 @@ namespace NFe.Classes.Informacoes.Detalhe.Tributacao.Estadual
         public decimal vBC { get; set; }
         public decimal pICMS { get; set; }
         public decimal vICMS { get; set; }
+        public decimal? vBCFCP { get; set; }
+        public decimal? pFCP { get; set; }
+        public decimal? vFCP { get; set; }
         public DeterminacaoBaseIcmsSt modBCST { get; set; }
         public decimal? pMVAST { get; set; }
         public decimal? pRedBCST { get; set; }
         public decimal vBCST { get; set; }
         public decimal pICMSST { get; set; }
         public decimal vICMSST { get; set; }
+        public decimal? vBCFCPST { get; set; }
+        public decimal? pFCPST { get; set; }
+        public decimal? vFCPST { get; set; }
         public decimal? vICMSDeson { get; set; }
         public MotivoDesoneracaoIcms? motDesICMS { get; set; }
 
@@ -153,6 +194,12 @@ namespace NFe.Classes.Informacoes.Detalhe.Tributacao.Estadual
         public bool ShouldSerializepRedBCST() => pRedBCST.HasValue;
         public bool ShouldSerializevICMSDeson() => vICMSDeson.HasValue;
         public bool ShouldSerializemotDesICMS() => motDesICMS.HasValue;
+        public bool ShouldSerializevBCFCP() => vBCFCP.HasValue;
+        public bool ShouldSerializepFCP() => pFCP.HasValue;
+        public bool ShouldSerializevFCP() => vFCP.HasValue;
+        public bool ShouldSerializevBCFCPST() => vBCFCPST.HasValue;
+        public bool ShouldSerializepFCPST() => pFCPST.HasValue;
+        public bool ShouldSerializevFCPST() => vFCPST.HasValue;
     }
 
     public class ICMS90 : ICMSBasico
@@ -164,12 +211,18 @@ namespace NFe.Classes.Informacoes.Detalhe.Tributacao.Estadual
         public decimal? pRedBC { get; set; }
         public decimal pICMS { get; set; }
         public decimal vICMS { get; set; }
+        public decimal? vBCFCP { get; set; }
+        public decimal? pFCP { get; set; }
+        public decimal? vFCP { get; set; }
         public DeterminacaoBaseIcmsSt? modBCST { get; set; }
         public decimal? pMVAST { get; set; }
         public decimal? pRedBCST { get; set; }
         public decimal? vBCST { get; set; }
         public decimal? pICMSST { get; set; }
         public decimal? vICMSST { get; set; }
+        public decimal? vBCFCPST { get; set; }
+        public decimal? pFCPST { get; set; }
+        public decimal? vFCPST { get; set; }
         public decimal? vICMSDeson { get; set; }
         public MotivoDesoneracaoIcms? motDesICMS { get; set; }
 
@@ -182,6 +235,12 @@ namespace NFe.Classes.Informacoes.Detalhe.Tributacao.Estadual
         public bool ShouldSerializevICMSST() => vICMSST.HasValue;
         public bool ShouldSerializevICMSDeson() => vICMSDeson.HasValue;
         public bool ShouldSerializemotDesICMS() => motDesICMS.HasValue;
+        public bool ShouldSerializevBCFCP() => vBCFCP.HasValue;
+        public bool ShouldSerializepFCP() => pFCP.HasValue;
+        public bool ShouldSerializevFCP() => vFCP.HasValue;
+        public bool ShouldSerializevBCFCPST() => vBCFCPST.HasValue;
+        public bool ShouldSerializepFCPST() => pFCPST.HasValue;
+        public bool ShouldSerializevFCPST() => vFCPST.HasValue;
     }
 
     public class ICMSPart : ICMSBasico

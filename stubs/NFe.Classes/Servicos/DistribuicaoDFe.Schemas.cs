@@ -17,6 +17,12 @@ namespace NFe.Classes.Servicos.DistribuicaoDFe.Schemas
 
         public string xNome { get; set; }
 
+        [XmlIgnore]
+        public DateTimeOffset dhEmi { get; set; }
+
+        [XmlElement("dhEmi")]
+        public string ProxydhEmi { get => Informacoes.FormatoXml.DataHora(dhEmi); set => dhEmi = Informacoes.FormatoXml.DataHora(value) ?? default; }
+
         public TipoNFe tpNF { get; set; }
 
         public decimal vNF { get; set; }

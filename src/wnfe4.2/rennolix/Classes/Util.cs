@@ -388,11 +388,10 @@ namespace rennolix
                     {
                         if (autXML[0] != string.Empty && autXML[0] != null)
                         {
-                            _xmlfile.WriteLine("		<autXML>");
                             for (int f = 0; f < autXML.GetLength(0); f++)
                                 if (autXML[f] != string.Empty)
                                 {
-
+                                    _xmlfile.WriteLine("		<autXML>");
                                     if (autXML[f].Length > 11)
                                     {
                                         _xmlfile.WriteLine("			<CNPJ>" + NFe.Extras.Funcoes.LimpaTexto(autXML[f]) + "</CNPJ>");
@@ -401,9 +400,8 @@ namespace rennolix
                                     {
                                         _xmlfile.WriteLine("			<CPF>" + NFe.Extras.Funcoes.LimpaTexto(autXML[f]) + "</CPF>");
                                     }
+                                    _xmlfile.WriteLine("		</autXML>");
                                 }
-
-                            _xmlfile.WriteLine("		</autXML>");
                         }
                     }
                 }
@@ -648,7 +646,7 @@ namespace rennolix
                                     _xmlfile.WriteLine("			<modBCST>" + detProd[f, 46] + "</modBCST>");
                                 else
                                 {
-                                    if (detProd[f, 47] == string.Empty && detProd[f, 47] == null)
+                                    if (detProd[f, 47] == string.Empty || detProd[f, 47] == null)
                                         _xmlfile.WriteLine("			<modBCST>5</modBCST>");
                                     else
                                         _xmlfile.WriteLine("			<modBCST>4</modBCST>");
@@ -683,7 +681,7 @@ namespace rennolix
                                     _xmlfile.WriteLine("			<modBCST>" + detProd[f, 46] + "</modBCST>");
                                 else
                                 {
-                                    if (detProd[f, 47] == string.Empty && detProd[f, 47] == null)
+                                    if (detProd[f, 47] == string.Empty || detProd[f, 47] == null)
                                         _xmlfile.WriteLine("			<modBCST>5</modBCST>");
                                     else
                                         _xmlfile.WriteLine("			<modBCST>4</modBCST>");
@@ -733,7 +731,7 @@ namespace rennolix
                                 _xmlfile.WriteLine("			<modBCST>" + detProd[f, 46] + "</modBCST>");
                             else
                             {
-                                if (detProd[f, 47] == string.Empty && detProd[f, 47] == null)
+                                if (detProd[f, 47] == string.Empty || detProd[f, 47] == null)
                                     _xmlfile.WriteLine("			<modBCST>5</modBCST>");
                                 else
                                     _xmlfile.WriteLine("			<modBCST>4</modBCST>");
@@ -743,9 +741,9 @@ namespace rennolix
                                 if (Convert.ToDouble(detProd[f, 47]) > 0)
                                     _xmlfile.WriteLine("       <pMVAST>" + NFe.Extras.Funcoes.FormataValor(detProd[f, 47], 2) + "</pMVAST>");
 
-                            if (detProd[f, 52] != string.Empty && detProd[f, 52] != null)
-                                if (Convert.ToDouble(detProd[f, 52]) > 0)
-                                    _xmlfile.WriteLine("       <pRedBCST>" + NFe.Extras.Funcoes.FormataValor(detProd[f, 52], 2) + "</pRedBCST>");
+                            if (detProd[f, 48] != string.Empty && detProd[f, 48] != null)
+                                if (Convert.ToDouble(detProd[f, 48]) > 0)
+                                    _xmlfile.WriteLine("       <pRedBCST>" + NFe.Extras.Funcoes.FormataValor(detProd[f, 48], 2) + "</pRedBCST>");
 
                             _xmlfile.WriteLine("       <vBCST>" + NFe.Extras.Funcoes.FormataValor(detProd[f, 49], 2) + "</vBCST>");
                             _xmlfile.WriteLine("       <pICMSST>" + NFe.Extras.Funcoes.FormataValor(detProd[f, 50], 2) + "</pICMSST>");
@@ -839,7 +837,7 @@ namespace rennolix
                                 _xmlfile.WriteLine("			<modBCST>" + detProd[f, 46] + "</modBCST>");
                             else
                             {
-                                if (detProd[f, 47] == string.Empty && detProd[f, 47] == null)
+                                if (detProd[f, 47] == string.Empty || detProd[f, 47] == null)
                                     _xmlfile.WriteLine("			<modBCST>5</modBCST>");
                                 else
                                     _xmlfile.WriteLine("			<modBCST>4</modBCST>");
@@ -888,7 +886,7 @@ namespace rennolix
                                     _xmlfile.WriteLine("			<modBCST>" + detProd[f, 46] + "</modBCST>");
                                 else
                                 {
-                                    if (detProd[f, 47] == string.Empty && detProd[f, 47] == null)
+                                    if (detProd[f, 47] == string.Empty || detProd[f, 47] == null)
                                         _xmlfile.WriteLine("			<modBCST>5</modBCST>");
                                     else
                                         _xmlfile.WriteLine("			<modBCST>4</modBCST>");
@@ -927,7 +925,7 @@ namespace rennolix
                                         _xmlfile.WriteLine("			<modBCST>" + detProd[f, 46] + "</modBCST>");
                                     else
                                     {
-                                        if (detProd[f, 47] == string.Empty && detProd[f, 47] == null)
+                                        if (detProd[f, 47] == string.Empty || detProd[f, 47] == null)
                                             _xmlfile.WriteLine("			<modBCST>5</modBCST>");
                                         else
                                             _xmlfile.WriteLine("			<modBCST>4</modBCST>");
@@ -981,7 +979,7 @@ namespace rennolix
                                 _xmlfile.WriteLine("			<modBCST>" + detProd[f, 46] + "</modBCST>");
                             else
                             {
-                                if (detProd[f, 47] == string.Empty && detProd[f, 47] == null)
+                                if (detProd[f, 47] == string.Empty || detProd[f, 47] == null)
                                     _xmlfile.WriteLine("			<modBCST>5</modBCST>");
                                 else
                                     _xmlfile.WriteLine("			<modBCST>4</modBCST>");
@@ -999,7 +997,7 @@ namespace rennolix
                             _xmlfile.WriteLine("      <pICMSST>" + NFe.Extras.Funcoes.FormataValor(detProd[f, 50], 2) + "</pICMSST>");
                             _xmlfile.WriteLine("      <vICMSST>" + NFe.Extras.Funcoes.FormataValor(detProd[f, 51], 2) + "</vICMSST>");
                             _xmlfile.WriteLine("      <pCredSN>" + NFe.Extras.Funcoes.FormataValor(detProd[f, 77], 2) + "</pCredSN>");
-                            _xmlfile.WriteLine("      <vCredICMSSN>" + NFe.Extras.Funcoes.FormataValor(detProd[f, 88], 2) + "</vCredICMSSN>");
+                            _xmlfile.WriteLine("      <vCredICMSSN>" + NFe.Extras.Funcoes.FormataValor(detProd[f, 78], 2) + "</vCredICMSSN>");
                             _xmlfile.WriteLine("      </ICMSSN201>");
                         }
                         else if (detProd[f, 18] == "202" || detProd[f, 18] == "203")
@@ -1012,7 +1010,7 @@ namespace rennolix
                                 _xmlfile.WriteLine("			<modBCST>" + detProd[f, 46] + "</modBCST>");
                             else
                             {
-                                if (detProd[f, 47] == string.Empty && detProd[f, 47] == null)
+                                if (detProd[f, 47] == string.Empty || detProd[f, 47] == null)
                                     _xmlfile.WriteLine("			<modBCST>5</modBCST>");
                                 else
                                     _xmlfile.WriteLine("			<modBCST>4</modBCST>");
@@ -1061,7 +1059,7 @@ namespace rennolix
                                     _xmlfile.WriteLine("			<modBCST>" + detProd[f, 46] + "</modBCST>");
                                 else
                                 {
-                                    if (detProd[f, 47] == string.Empty && detProd[f, 47] == null)
+                                    if (detProd[f, 47] == string.Empty || detProd[f, 47] == null)
                                         _xmlfile.WriteLine("			<modBCST>5</modBCST>");
                                     else
                                         _xmlfile.WriteLine("			<modBCST>4</modBCST>");
@@ -1117,7 +1115,7 @@ namespace rennolix
                                     if (detProd[f, 128] != string.Empty && detProd[f, 128] != null)
                                     {
                                         _xmlfile.WriteLine("               <qUnid>" + NFe.Extras.Funcoes.FormataValor(detProd[f, 128], 4) + "</qUnid>");
-                                        _xmlfile.WriteLine("               <vUnid>" + NFe.Extras.Funcoes.FormataValor(detProd[f, 79], 4) + "</vUnid>");
+                                        _xmlfile.WriteLine("               <vUnid>" + NFe.Extras.Funcoes.FormataValor(detProd[f, 25], 4) + "</vUnid>");
                                     }
                                     else
                                     {
