@@ -547,15 +547,15 @@ namespace rennolix
                                 guiaGNRE.Guias.Reservado = msgRetorno.resultado.Substring(1126, 126).Trim();
 
                             }
-                            int r = guiaGNRE.Guias != null ? 1252 : 28; //--> registro de rejeição após a guia, ou logo após o cabeçalho
-                            if (msgRetorno.resultado.Substring(r, 1) == "2") //--> 2 = Guias Rejeitadas
+                            int inicioRejeicao = guiaGNRE.Guias != null ? 1252 : 28; //--> registro de rejeição após a guia, ou logo após o cabeçalho
+                            if (msgRetorno.resultado.Substring(inicioRejeicao, 1) == "2") //--> 2 = Guias Rejeitadas
                             {
                                 guiaGNRE.GuiasRejeicao = new NFe.Classes.GNRE.GuiaGNRE_GuiasRejeicao();
-                                guiaGNRE.GuiasRejeicao.Identificador = msgRetorno.resultado.Substring(r, 1);
-                                guiaGNRE.GuiasRejeicao.SequencialGuia = msgRetorno.resultado.Substring(r + 1, 4);
-                                guiaGNRE.GuiasRejeicao.NomeCampo = msgRetorno.resultado.Substring(r + 5, 30).Trim();
-                                guiaGNRE.GuiasRejeicao.CodMotivoRejeicao = msgRetorno.resultado.Substring(r + 35, 3).Trim();
-                                guiaGNRE.GuiasRejeicao.DescMotivoRejeicao = msgRetorno.resultado.Substring(r + 38, 355).Trim();
+                                guiaGNRE.GuiasRejeicao.Identificador = msgRetorno.resultado.Substring(inicioRejeicao, 1);
+                                guiaGNRE.GuiasRejeicao.SequencialGuia = msgRetorno.resultado.Substring(inicioRejeicao + 1, 4);
+                                guiaGNRE.GuiasRejeicao.NomeCampo = msgRetorno.resultado.Substring(inicioRejeicao + 5, 30).Trim();
+                                guiaGNRE.GuiasRejeicao.CodMotivoRejeicao = msgRetorno.resultado.Substring(inicioRejeicao + 35, 3).Trim();
+                                guiaGNRE.GuiasRejeicao.DescMotivoRejeicao = msgRetorno.resultado.Substring(inicioRejeicao + 38, 355).Trim();
                             }
                         }
 
