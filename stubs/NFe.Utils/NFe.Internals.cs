@@ -22,7 +22,7 @@ namespace NFe.Internals
 
         public static string TipoNotaParaString(TipoNFe tipo)
         {
-            return (int)tipo == 0 ? "Entrada" : "Saída";
+            return tipo == TipoNFe.tnEntrada ? "Entrada" : "Saída";
         }
 
         public static ModalidadeFrete ModFreteParaEnum(int modFrete)

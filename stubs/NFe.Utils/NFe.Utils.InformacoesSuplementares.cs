@@ -6,6 +6,7 @@ using System.Text;
 using DFe.Classes.Entidades;
 using DFe.Classes.Flags;
 using NFe.Classes;
+using NFe.Classes.Informacoes.Identificacao.Tipos;
 using NFe.Classes.Servicos.Tipos;
 using ClasseNFe = NFe.Classes.NFe;
 
@@ -55,7 +56,7 @@ namespace NFe.Utils.InformacoesSuplementares
         {
             var ide = nfe.infNFe.ide;
             var parametros = new List<string> { nfe.infNFe.Id.Substring(3), "2", ((int)ide.tpAmb).ToString() };
-            if ((int)ide.tpEmis == 9)
+            if (ide.tpEmis == TipoEmissao.teOffLine)
             {
                 var digestValue = nfe.Signature == null ? null : nfe.Signature.Xml.GetElementsByTagName("DigestValue", "http://www.w3.org/2000/09/xmldsig#")[0];
                 var digVal = digestValue == null ? "" : digestValue.InnerText;
