@@ -73,9 +73,8 @@ namespace rennolix
                 if (string.IsNullOrEmpty(cnpj)) throw new Exception("O CNPJ deve ser informado!");
                 if (cnpj.Length != 11 && cnpj.Length != 14) throw new Exception("O CNPJ deve conter 14 caracteres!");
 
-                string keynfe = chaveNFe;
-                if (string.IsNullOrEmpty(keynfe)) throw new Exception("A Chave deve ser informada!");
-                if (keynfe.Length != 44) throw new Exception("Chave deve conter 44 caracteres!");
+                if (string.IsNullOrEmpty(chaveNFe)) throw new Exception("A Chave deve ser informada!");
+                if (chaveNFe.Length != 44) throw new Exception("Chave deve conter 44 caracteres!");
 
                 Etapa = "DownloadNF";
                 // Set variables
@@ -92,7 +91,7 @@ namespace rennolix
 
                     using (var svc = new ServicosNFe(ConfiguracaoServico.Instancia))
                     {
-                        var xml = svc.NfeDistDFeInteresse(config.Get<string>("EstadoEmitente", "RO"), cnpj, "0", "0", keynfe);
+                        var xml = svc.NfeDistDFeInteresse(config.Get<string>("EstadoEmitente", "RO"), cnpj, "0", "0", chaveNFe);
 
                         svc.Dispose();
                         retDistDFeInt = NFe.Extras.FuncoesNfe.DeserializarNFe<NFe.Classes.Servicos.DistribuicaoDFe.retDistDFeInt>(xml.RetornoCompletoStr);
@@ -108,7 +107,7 @@ namespace rennolix
                                 Etapa = "ManifestacaoDestinatario";
                                 string dhEvento = DateTime.Now.ToString("yyyy-MM-ddTHH:mm:sszzz");
                                 string str_ret = string.Empty;
-                                bool rm = ManifestacaoDestinatario("1", 1313, cnpj, keynfe, dhEvento, "OK", 1, ref str_ret, ref retManifestacao);
+                                ManifestacaoDestinatario("1", 1313, cnpj, chaveNFe, dhEvento, "OK", 1, ref str_ret, ref retManifestacao);
                                 if (retEnvEvento.retEvento.infEvento != null)
                                 {
                                     if (retEnvEvento.retEvento.infEvento.cStat == 140 || retEnvEvento.retEvento.infEvento.cStat == 135)        
@@ -117,7 +116,7 @@ namespace rennolix
                                         Etapa = "DownloadNF";
                                         using (var svc2 = new ServicosNFe(ConfiguracaoServico.Instancia))
                                         {
-                                            xml = svc2.NfeDistDFeInteresse(config.Get<string>("EstadoEmitente", "RO"), cnpj, "0", "0", keynfe);
+                                            xml = svc2.NfeDistDFeInteresse(config.Get<string>("EstadoEmitente", "RO"), cnpj, "0", "0", chaveNFe);
 
                                             svc2.Dispose();
                                             retDistDFeInt = NFe.Extras.FuncoesNfe.DeserializarNFe<NFe.Classes.Servicos.DistribuicaoDFe.retDistDFeInt>(xml.RetornoCompletoStr);
@@ -130,14 +129,14 @@ namespace rennolix
                             }
                             if (xml.Retorno.cStat == 138 && xml.Retorno.loteDistDFeInt[0].schema.Contains("procNFe"))
                             {
-                                string filePath = ConfiguracaoServico.Instancia.DiretorioSalvarXml + "\\arquivos\\DownloadNFe\\" + keynfe + "-procNFe.xml";
+                                string filePath = ConfiguracaoServico.Instancia.DiretorioSalvarXml + "\\arquivos\\DownloadNFe\\" + chaveNFe + "-procNFe.xml";
                                 if (File.Exists(filePath))
                                 {
                                     File.Delete(filePath);
                                 }
                                 if (!string.IsNullOrEmpty(dirXML))
                                 {
-                                    arqXMLtmp = dirXML + "\\" + keynfe + "-procNFe.xml";
+                                    arqXMLtmp = dirXML + "\\" + chaveNFe + "-procNFe.xml";
                                     if (File.Exists(arqXMLtmp))
                                     {
                                         File.Delete(arqXMLtmp);
@@ -147,8 +146,6 @@ namespace rennolix
                             XmlDocument xmlDocument = new XmlDocument();
                             xmlDocument.LoadXml(NFe.Extras.FuncoesNfe.DecompressGZip(xml.Retorno.loteDistDFeInt[0].XmlNfe));
                             xmlDocument.DocumentElement.RemoveAllAttributes();
-                            XmlNamespaceManager mgr = new XmlNamespaceManager(xmlDocument.NameTable);
-                            mgr.AddNamespace("n", "http://www.portalfiscal.inf.br/nfe");                            
                              nfeProc proc = NFe.Extras.FuncoesNfe.DeserializarNFe<nfeProc>(xmlDocument.OuterXml);
                              FuncoesXml.ClasseParaArquivoXml<nfeProc>(proc, filePath);
                             if (!string.IsNullOrEmpty(dirXML))
@@ -219,27 +216,24 @@ namespace rennolix
                                 2, 3, 4, 5, 6, 7, 8, 9, 2, 3, 4, 5, 6, 7, 8, 9,
                                 2, 3, 4, 5, 6, 7, 8, 9, 2, 3, 4 };
 
-            var c = chave;
-
-            if (c.Length > 43)
+            if (chave.Length > 43)
                 throw new Exception("Número não suportado pela função!");
 
             var soma = 0;
             var peso = 0;
 
-            for (var i = c.Length - 1; i >= 0; i--)
+            for (var i = chave.Length - 1; i >= 0; i--)
             {
-                soma += Convert.ToInt32(c[i].ToString()) * freqPeso[peso];
+                soma += Convert.ToInt32(chave[i].ToString()) * freqPeso[peso];
                 peso++;
             }
 
             var resto = (soma * 10) % 11;
-            var result = resto;
 
-            if (result >= 10)
-                result = 0;
+            if (resto >= 10)
+                resto = 0;
 
-            return result;
+            return resto;
         }
 
         public static IEnumerable<string> GetConfiguracao()
@@ -297,13 +291,9 @@ namespace rennolix
                 string senhaEnvio = _configuracoes.ConfiguracaoEmail.Senha;
                 string emailresposta = _configuracoes.ConfiguracaoEmail.eMailResposta;
 
-                //Configuração do Email Destinatário
-                string emailDestino = emailDest;
-
                 bool ssl = _configuracoes.ConfiguracaoEmail.Ssl;
                 bool assincrono = _configuracoes.ConfiguracaoEmail.Assincrono;
                 string exibicao = _configuracoes.ConfiguracaoEmail.NomeExibicao;
-                bool tls = _configuracoes.ConfiguracaoEmail.Tls;
                 string emailcopia = _configuracoes.ConfiguracaoEmail.Email;
                 if (_configuracoes.CfgServico.cnpjSoftHouse.OnlyNumbers() == "13399115000142")
                     emailcopia = "nfe@jalrovex.example";
@@ -322,12 +312,10 @@ namespace rennolix
                                         timeoutEnvio,
                                         assincrono);
 
-                string email = emailDest;
-
-                if (string.IsNullOrEmpty(email))
+                if (string.IsNullOrEmpty(emailDest))
                     throw new ArgumentException("Opa\nDigite o e-mail do destinatario");
 
-                    var enviador = new NFe.Utils.Email.EmailBuilder(configuracaoEmail).AdicionarDestinatario(email);
+                    var enviador = new NFe.Utils.Email.EmailBuilder(configuracaoEmail).AdicionarDestinatario(emailDest);
 
                 if (anexos != null && anexos.Length > 0)
                 {
@@ -394,14 +382,12 @@ namespace rennolix
                 CarregarConfiguracao();
 
 
-                string arq_temp = arquivoXML;
-                
                 //Lê o arquivo XML gerado e passa para o Objeto
                 StreamReader sr; 
                 if (xmlCOMacentuacao)
-                   sr = new StreamReader(arq_temp);
+                   sr = new StreamReader(arquivoXML);
                 else
-                    sr = new StreamReader(arq_temp, System.Text.Encoding.GetEncoding("ISO-8859-1"));
+                    sr = new StreamReader(arquivoXML, System.Text.Encoding.GetEncoding("ISO-8859-1"));
                     nfe = new NFe.Classes.NFe();
                 try
                 {
@@ -409,7 +395,7 @@ namespace rennolix
                 }
                 catch
                 {
-                    nfe = NFe.Utils.NFe.ExtNFe.CarregarDeArquivoXml(new NFe.Classes.NFe(), arq_temp);
+                    nfe = NFe.Utils.NFe.ExtNFe.CarregarDeArquivoXml(new NFe.Classes.NFe(), arquivoXML);
                 }                
                 
                 sr.Dispose();
@@ -446,16 +432,13 @@ namespace rennolix
                 info = "Carregando XML";
                 CarregarConfiguracao();
 
-                //carrega o XML
-                string arq_temp = arquivoXML;
-                
                 //Lê o arquivo XML gerado e passa para o Objeto
                 StreamReader sr;
 
                 if (xmlCOMacentuacao)
-                    sr = new StreamReader(arq_temp);
+                    sr = new StreamReader(arquivoXML);
                 else
-                    sr = new StreamReader(arq_temp, System.Text.Encoding.GetEncoding("ISO-8859-1"));
+                    sr = new StreamReader(arquivoXML, System.Text.Encoding.GetEncoding("ISO-8859-1"));
                 NFe.Classes.nfeProc nfeProc = null;
                 try
                 {
@@ -463,7 +446,7 @@ namespace rennolix
                 }
                 catch
                 {
-                    nfeProc = new nfeProc { NFe = NFe.Utils.NFe.ExtNFe.CarregarDeArquivoXml(new NFe.Classes.NFe(), arq_temp), protNFe = new NFe.Classes.Protocolo.protNFe() };                    
+                    nfeProc = new nfeProc { NFe = NFe.Utils.NFe.ExtNFe.CarregarDeArquivoXml(new NFe.Classes.NFe(), arquivoXML), protNFe = new NFe.Classes.Protocolo.protNFe() };                    
                 }
 
                 if (nfeProc.NFe.infNFe.ide.mod != ModeloDocumento.NFe) throw new Exception("O XML informado não é um NFe!");
@@ -608,12 +591,10 @@ namespace rennolix
                 info = "Carregando XML";
                 CarregarConfiguracao();
 
-                string arq_temp = arquivoXML;
-
                 //Lê o arquivo XML gerado e passa para o Objeto
                 System.IO.StreamReader sr; 
 
-                    sr = new StreamReader(arq_temp,System.Text.Encoding.GetEncoding("ISO-8859-1"));
+                    sr = new StreamReader(arquivoXML,System.Text.Encoding.GetEncoding("ISO-8859-1"));
                 NFe.Classes.nfeProc nfeProc = null;
                 try
                 {
@@ -621,7 +602,7 @@ namespace rennolix
                 }
                 catch
                 {
-                    nfeProc = new nfeProc { NFe = NFe.Utils.NFe.ExtNFe.CarregarDeArquivoXml(new NFe.Classes.NFe(), arq_temp), protNFe = new NFe.Classes.Protocolo.protNFe() };
+                    nfeProc = new nfeProc { NFe = NFe.Utils.NFe.ExtNFe.CarregarDeArquivoXml(new NFe.Classes.NFe(), arquivoXML), protNFe = new NFe.Classes.Protocolo.protNFe() };
                 }
                 
                 if (nfeProc.NFe.infNFe.ide.mod != ModeloDocumento.NFCe) throw new Exception("O XML informado não é um NFCe!");

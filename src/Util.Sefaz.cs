@@ -45,9 +45,9 @@ namespace rennolix
         {
             try
             {
-                ConfiguracaoServico.Instancia.tpEmis = (TipoEmissao)config.Get<TipoEmissao>("TipoEmissao", TipoEmissao.teNormal);
-                ConfiguracaoServico.Instancia.VersaoNfeStatusServico = (NFe.Classes.Servicos.Tipos.VersaoServico)config.Get<NFe.Classes.Servicos.Tipos.VersaoServico>("VersaoXML", (NFe.Classes.Servicos.Tipos.VersaoServico)NFe.Classes.Servicos.Tipos.VersaoServico.ve310);
-                ConfiguracaoServico.Instancia.cUF = (Estado)config.Get<Estado>("EstadoEmitente", Estado.PA);
+                ConfiguracaoServico.Instancia.tpEmis = config.Get<TipoEmissao>("TipoEmissao", TipoEmissao.teNormal);
+                ConfiguracaoServico.Instancia.VersaoNfeStatusServico = config.Get<NFe.Classes.Servicos.Tipos.VersaoServico>("VersaoXML", NFe.Classes.Servicos.Tipos.VersaoServico.ve310);
+                ConfiguracaoServico.Instancia.cUF = config.Get<Estado>("EstadoEmitente", Estado.PA);
 
                 if (ConfiguracaoServico.Instancia.Certificado.TipoCertificado == TipoCertificado.A3 && !string.IsNullOrEmpty(ConfiguracaoServico.Instancia.Certificado.Senha)) ConfiguracaoServico.Instancia.Certificado.ManterDadosEmCache = true; else ConfiguracaoServico.Instancia.Certificado.ManterDadosEmCache = false;
                 using (ServicosNFe servicoNFe = new ServicosNFe(ConfiguracaoServico.Instancia))
@@ -138,7 +138,7 @@ namespace rennolix
                         nfe.infNFeSupl = new infNFeSupl();
 
                     if (string.IsNullOrEmpty(nfe.infNFeSupl.urlChave))
-                        nfe.infNFeSupl.urlChave = ExtinfNFeSupl.ObterUrl(nfe.infNFeSupl, (TipoAmbiente)config.Get<TipoAmbiente>("TipoAmbiente", TipoAmbiente.Homologacao), (Estado)config.Get<Estado>("EstadoEmitente", Estado.PA), TipoUrlConsultaPublica.UrlConsulta, ConfiguracaoServico.Instancia.VersaoLayout, VersaoQrCode.QrCodeVersao2);
+                        nfe.infNFeSupl.urlChave = ExtinfNFeSupl.ObterUrl(nfe.infNFeSupl, config.Get<TipoAmbiente>("TipoAmbiente", TipoAmbiente.Homologacao), config.Get<Estado>("EstadoEmitente", Estado.PA), TipoUrlConsultaPublica.UrlConsulta, ConfiguracaoServico.Instancia.VersaoLayout, VersaoQrCode.QrCodeVersao2);
 
                     if (string.IsNullOrEmpty(nfe.infNFeSupl.qrCode))
                         nfe.infNFeSupl.qrCode = ExtinfNFeSupl.ObterUrlQrCode(nfe.infNFeSupl, nfe, VersaoQrCode.QrCodeVersao2, config.Get<string>("NFCeIdToken", "000001"), config.Get<string>("NFCeCSC", ""));
@@ -149,9 +149,9 @@ namespace rennolix
                 string saveXML = dir + @"\arquivos\assinado\" + nfe.infNFe.Id + @"-assinado.xml";
                 FuncoesXml.ClasseParaArquivoXml(nfe, saveXML);
 
-                ConfiguracaoServico.Instancia.tpEmis = (TipoEmissao)config.Get<TipoEmissao>("TipoEmissao", TipoEmissao.teNormal);
-                ConfiguracaoServico.Instancia.VersaoNFeAutorizacao = (NFe.Classes.Servicos.Tipos.VersaoServico)config.Get<NFe.Classes.Servicos.Tipos.VersaoServico>("VersaoXML", (NFe.Classes.Servicos.Tipos.VersaoServico)NFe.Classes.Servicos.Tipos.VersaoServico.ve310);
-                ConfiguracaoServico.Instancia.cUF = (Estado)config.Get<Estado>("EstadoEmitente", Estado.PA);
+                ConfiguracaoServico.Instancia.tpEmis = config.Get<TipoEmissao>("TipoEmissao", TipoEmissao.teNormal);
+                ConfiguracaoServico.Instancia.VersaoNFeAutorizacao = config.Get<NFe.Classes.Servicos.Tipos.VersaoServico>("VersaoXML", NFe.Classes.Servicos.Tipos.VersaoServico.ve310);
+                ConfiguracaoServico.Instancia.cUF = config.Get<Estado>("EstadoEmitente", Estado.PA);
                 using (ServicosNFe servicoNFe = new ServicosNFe(ConfiguracaoServico.Instancia))
                 {
                     retEnvio = servicoNFe.NFeAutorizacao(numLote, (NFe.Classes.Servicos.Tipos.IndicadorSincronizacao)sincrono, new List<NFe.Classes.NFe> { nfe }, compactarmensagem).Retorno;
@@ -228,7 +228,7 @@ namespace rennolix
             try
             {
                 ConfiguracaoServico.Instancia.ModeloDocumento = ModeloDocumento.NFe;
-                ConfiguracaoServico.Instancia.VersaoNfeConsultaCadastro = (NFe.Classes.Servicos.Tipos.VersaoServico)config.Get<NFe.Classes.Servicos.Tipos.VersaoServico>("VersaoXML", (NFe.Classes.Servicos.Tipos.VersaoServico)NFe.Classes.Servicos.Tipos.VersaoServico.ve100);
+                ConfiguracaoServico.Instancia.VersaoNfeConsultaCadastro = config.Get<NFe.Classes.Servicos.Tipos.VersaoServico>("VersaoXML", NFe.Classes.Servicos.Tipos.VersaoServico.ve100);
 
                 switch (tipoDocumento)
                 {
@@ -325,11 +325,11 @@ namespace rennolix
             try
             {
                 localErro = "Setando TipoEmissao";
-                ConfiguracaoServico.Instancia.tpEmis = (TipoEmissao)config.Get<TipoEmissao>("TipoEmissao", TipoEmissao.teNormal);
+                ConfiguracaoServico.Instancia.tpEmis = config.Get<TipoEmissao>("TipoEmissao", TipoEmissao.teNormal);
                 localErro = "Setando VersaoServico";
-                ConfiguracaoServico.Instancia.VersaoNfeConsultaProtocolo = (NFe.Classes.Servicos.Tipos.VersaoServico)config.Get<NFe.Classes.Servicos.Tipos.VersaoServico>("VersaoXML", (NFe.Classes.Servicos.Tipos.VersaoServico)NFe.Classes.Servicos.Tipos.VersaoServico.ve310);
+                ConfiguracaoServico.Instancia.VersaoNfeConsultaProtocolo = config.Get<NFe.Classes.Servicos.Tipos.VersaoServico>("VersaoXML", NFe.Classes.Servicos.Tipos.VersaoServico.ve310);
                 localErro = "Setando UF";
-                ConfiguracaoServico.Instancia.cUF = (DFe.Classes.Entidades.Estado)config.Get<DFe.Classes.Entidades.Estado>("EstadoEmitente", DFe.Classes.Entidades.Estado.PA);
+                ConfiguracaoServico.Instancia.cUF = config.Get<DFe.Classes.Entidades.Estado>("EstadoEmitente", DFe.Classes.Entidades.Estado.PA);
                 localErro = "Setando Certificado";
                 if (ConfiguracaoServico.Instancia.Certificado.TipoCertificado == TipoCertificado.A3 && !string.IsNullOrEmpty(ConfiguracaoServico.Instancia.Certificado.Senha)) ConfiguracaoServico.Instancia.Certificado.ManterDadosEmCache = true; else ConfiguracaoServico.Instancia.Certificado.ManterDadosEmCache = false;
                 localErro = "Chamando ServicoRetAutorizacao";
@@ -448,9 +448,9 @@ namespace rennolix
             #endregion Validação Licença
             try
             {
-                ConfiguracaoServico.Instancia.tpEmis = (TipoEmissao)config.Get<TipoEmissao>("TipoEmissao", TipoEmissao.teNormal);
-                ConfiguracaoServico.Instancia.VersaoNfeConsultaProtocolo = (NFe.Classes.Servicos.Tipos.VersaoServico)config.Get<NFe.Classes.Servicos.Tipos.VersaoServico>("VersaoXML", (NFe.Classes.Servicos.Tipos.VersaoServico)NFe.Classes.Servicos.Tipos.VersaoServico.ve310);
-                ConfiguracaoServico.Instancia.cUF = (Estado)config.Get<Estado>("EstadoEmitente", Estado.PA);
+                ConfiguracaoServico.Instancia.tpEmis = config.Get<TipoEmissao>("TipoEmissao", TipoEmissao.teNormal);
+                ConfiguracaoServico.Instancia.VersaoNfeConsultaProtocolo = config.Get<NFe.Classes.Servicos.Tipos.VersaoServico>("VersaoXML", NFe.Classes.Servicos.Tipos.VersaoServico.ve310);
+                ConfiguracaoServico.Instancia.cUF = config.Get<Estado>("EstadoEmitente", Estado.PA);
 
                 if (ConfiguracaoServico.Instancia.Certificado.TipoCertificado == TipoCertificado.A3 && !string.IsNullOrEmpty(ConfiguracaoServico.Instancia.Certificado.Senha)) ConfiguracaoServico.Instancia.Certificado.ManterDadosEmCache = true; else ConfiguracaoServico.Instancia.Certificado.ManterDadosEmCache = false;
 
@@ -550,9 +550,9 @@ namespace rennolix
 
             try
             {
-                ConfiguracaoServico.Instancia.tpEmis = (TipoEmissao)config.Get<TipoEmissao>("TipoEmissao", TipoEmissao.teNormal);
-                ConfiguracaoServico.Instancia.VersaoRecepcaoEventoCceCancelamento = (NFe.Classes.Servicos.Tipos.VersaoServico)config.Get<NFe.Classes.Servicos.Tipos.VersaoServico>("VersaoXML", (NFe.Classes.Servicos.Tipos.VersaoServico)NFe.Classes.Servicos.Tipos.VersaoServico.ve100);
-                ConfiguracaoServico.Instancia.cUF = (DFe.Classes.Entidades.Estado)config.Get<DFe.Classes.Entidades.Estado>("EstadoEmitente", DFe.Classes.Entidades.Estado.PA);
+                ConfiguracaoServico.Instancia.tpEmis = config.Get<TipoEmissao>("TipoEmissao", TipoEmissao.teNormal);
+                ConfiguracaoServico.Instancia.VersaoRecepcaoEventoCceCancelamento = config.Get<NFe.Classes.Servicos.Tipos.VersaoServico>("VersaoXML", NFe.Classes.Servicos.Tipos.VersaoServico.ve100);
+                ConfiguracaoServico.Instancia.cUF = config.Get<DFe.Classes.Entidades.Estado>("EstadoEmitente", DFe.Classes.Entidades.Estado.PA);
                 using (ServicosNFe servicoNFe = new ServicosNFe(ConfiguracaoServico.Instancia))
                 {
                     retEnvEvento = servicoNFe.RecepcaoEventoCancelamento(numeroLote, sequenciaEvento, protocolo, chaveAcesso, justificativa, cnpjEmitente.OnlyNumbers(), apenasXML).Retorno;

@@ -52,7 +52,7 @@ namespace rennolix
             try
             {
 
-                ConfiguracaoServico.Instancia.tpEmis = config.Get<NFe.Classes.Informacoes.Identificacao.Tipos.TipoEmissao>("TipoEmissao", NFe.Classes.Informacoes.Identificacao.Tipos.TipoEmissao.teNormal); ;
+                ConfiguracaoServico.Instancia.tpEmis = config.Get<NFe.Classes.Informacoes.Identificacao.Tipos.TipoEmissao>("TipoEmissao", NFe.Classes.Informacoes.Identificacao.Tipos.TipoEmissao.teNormal);
                 ConfiguracaoServico.Instancia.VersaoRecepcaoEventoCceCancelamento = config.Get<NFe.Classes.Servicos.Tipos.VersaoServico>("VersaoXML", NFe.Classes.Servicos.Tipos.VersaoServico.ve100);
                 ConfiguracaoServico.Instancia.cUF = config.Get<DFe.Classes.Entidades.Estado>("EstadoEmitente", DFe.Classes.Entidades.Estado.PA);
 
@@ -133,14 +133,14 @@ namespace rennolix
             try
             {
 
-                ConfiguracaoServico.Instancia.tpEmis = config.Get<NFe.Classes.Informacoes.Identificacao.Tipos.TipoEmissao>("TipoEmissao", NFe.Classes.Informacoes.Identificacao.Tipos.TipoEmissao.teNormal); ;
+                ConfiguracaoServico.Instancia.tpEmis = config.Get<NFe.Classes.Informacoes.Identificacao.Tipos.TipoEmissao>("TipoEmissao", NFe.Classes.Informacoes.Identificacao.Tipos.TipoEmissao.teNormal);
                 ConfiguracaoServico.Instancia.VersaoNfeInutilizacao = config.Get<NFe.Classes.Servicos.Tipos.VersaoServico>("VersaoXML", NFe.Classes.Servicos.Tipos.VersaoServico.ve400);
                 ConfiguracaoServico.Instancia.cUF = config.Get<DFe.Classes.Entidades.Estado>("EstadoEmitente", DFe.Classes.Entidades.Estado.PA);
 
 
                 using (var svcNFe = new ServicosNFe(ConfiguracaoServico.Instancia))
                 {
-                    retInutilizacao = svcNFe.NfeInutilizacao(cnpj.OnlyNumbers(), Convert.ToInt16(ano.ToString().Substring(2, 2)), ConfiguracaoServico.Instancia.ModeloDocumento, Convert.ToInt16(serie), Convert.ToInt32(numeroInicial), Convert.ToInt32(numeroFinal), justificativa).Retorno;
+                    retInutilizacao = svcNFe.NfeInutilizacao(cnpj.OnlyNumbers(), Convert.ToInt16(ano.ToString().Substring(2, 2)), ConfiguracaoServico.Instancia.ModeloDocumento, Convert.ToInt16(serie), numeroInicial, numeroFinal, justificativa).Retorno;
                     cStat = retInutilizacao.infInut.cStat;
                     xMotivo = retInutilizacao.infInut.xMotivo;
                     if (retInutilizacao.infInut.cStat == 102) //Somente se o status for 102 (Sucesso) o arquivo é gravado, qualquer outro ele NÃO será gravado
@@ -200,7 +200,6 @@ namespace rennolix
 
             ConfiguracaoServico.Instancia.ModeloDocumento = DFe.Classes.Flags.ModeloDocumento.NFe;
 
-            string nomeArquivo = Convert.ToString(DateTime.Now.ToString("yyyyMMddhhmmss"));
             string pastaArquivos = config.Get<string>("DiretorioXML", @"C:\CaldeNix\nfe") + @"\arquivos\DFe\";
             var ArquivosMesAno = config.Get<bool>("ArquivosMesAno", false);
             var hidEmp = config.Get<string>("CNPJEmitente", "");
@@ -243,7 +242,7 @@ namespace rennolix
                 #endregion validacoes
 
                 //seta o tipo de impressão DANFE
-                ConfiguracaoServico.Instancia.tpEmis = config.Get<NFe.Classes.Informacoes.Identificacao.Tipos.TipoEmissao>("TipoEmissao", NFe.Classes.Informacoes.Identificacao.Tipos.TipoEmissao.teNormal); ;
+                ConfiguracaoServico.Instancia.tpEmis = config.Get<NFe.Classes.Informacoes.Identificacao.Tipos.TipoEmissao>("TipoEmissao", NFe.Classes.Informacoes.Identificacao.Tipos.TipoEmissao.teNormal);
                 ConfiguracaoServico.Instancia.ModeloDocumento = DFe.Classes.Flags.ModeloDocumento.NFe;
                 ConfiguracaoServico.Instancia.VersaoNFeDistribuicaoDFe = NFe.Classes.Servicos.Tipos.VersaoServico.ve100;
                 ConfiguracaoServico.Instancia.cUF = config.Get<DFe.Classes.Entidades.Estado>("EstadoEmitente", DFe.Classes.Entidades.Estado.PR);
@@ -308,9 +307,6 @@ namespace rennolix
                                 }
                                 else if (documento.schema.Contains("procNFe"))
                                 {
-                                    XmlNamespaceManager nsMgr = new XmlNamespaceManager(xmlDoc.NameTable);
-                                    nsMgr.AddNamespace("n", "http://www.portalfiscal.inf.br/nfe");
-
                                     NFe.Classes.nfeProc procNFe = NFe.Extras.FuncoesNfe.DeserializarNFe<NFe.Classes.nfeProc>(xmlDoc.OuterXml);
 
                                     this.retornoTipo[i] = "procNFe";
@@ -530,7 +526,7 @@ namespace rennolix
                     #endregion validacoes
 
                     //seta o tipo de impressão DANFE
-                    ConfiguracaoServico.Instancia.tpEmis = config.Get<NFe.Classes.Informacoes.Identificacao.Tipos.TipoEmissao>("TipoEmissao", NFe.Classes.Informacoes.Identificacao.Tipos.TipoEmissao.teNormal); ;
+                    ConfiguracaoServico.Instancia.tpEmis = config.Get<NFe.Classes.Informacoes.Identificacao.Tipos.TipoEmissao>("TipoEmissao", NFe.Classes.Informacoes.Identificacao.Tipos.TipoEmissao.teNormal);
                     ConfiguracaoServico.Instancia.ModeloDocumento = DFe.Classes.Flags.ModeloDocumento.NFe;
                     ConfiguracaoServico.Instancia.VersaoRecepcaoEventoManifestacaoDestinatario = config.Get<NFe.Classes.Servicos.Tipos.VersaoServico>("VersaoXML", NFe.Classes.Servicos.Tipos.VersaoServico.ve100);
                     ConfiguracaoServico.Instancia.cUF = config.Get<DFe.Classes.Entidades.Estado>("EstadoEmitente", DFe.Classes.Entidades.Estado.PA);
