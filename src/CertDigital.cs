@@ -27,7 +27,7 @@ namespace rennolix
             X509Certificate2 objCertificado = DFe.Utils.Assinatura.CertificadoDigital.ListareObterDoRepositorio();
             try
             {        //obtém certificado de acordo com sua especificação
-                strNome = objCertificado.Subject.ToString();
+                strNome = objCertificado.Subject;
                 strCNPJ = objCertificado.GetName();
                 strCNPJ = strCNPJ.Substring(strCNPJ.IndexOf(":") + 1, strCNPJ.Length - (strCNPJ.IndexOf(":") + 1));
                 // - Serial Number
@@ -68,7 +68,7 @@ namespace rennolix
 
                 retCertDigital.Dispose();
                 CertificadoLista certDig = new CertificadoLista();
-                WPFJanela.Janela j = new WPFJanela.Janela
+                WPFJanela.Janela janela = new WPFJanela.Janela
                 {
                     Width = 780,
                     Height = 490,
@@ -77,8 +77,8 @@ namespace rennolix
                     WindowStartupLocation = WindowStartupLocation.CenterScreen,
                     ResizeMode = ResizeMode.NoResize
                 };
-                j.GradeConteudo.Children.Add(certDig);
-                j.ShowDialog();
+                janela.GradeConteudo.Children.Add(certDig);
+                janela.ShowDialog();
                 retCertDigital = certDig.retCertDigital;
 
             }
@@ -107,30 +107,30 @@ namespace rennolix
             {
                 X509Store store = new X509Store("MY", StoreLocation.CurrentUser);
                 store.Open(OpenFlags.OpenExistingOnly);
-                X509Certificate2Collection collection = (X509Certificate2Collection)store.Certificates;
-                X509Certificate2Collection collection1 = collection.Find(X509FindType.FindByTimeValid, DateTime.Now, false);
-                X509Certificate2Collection collection2 = collection1.Find(X509FindType.FindByKeyUsage, X509KeyUsageFlags.DigitalSignature, false);
+                X509Certificate2Collection collection = store.Certificates;
+                X509Certificate2Collection validos = collection.Find(X509FindType.FindByTimeValid, DateTime.Now, false);
+                X509Certificate2Collection paraAssinatura = validos.Find(X509FindType.FindByKeyUsage, X509KeyUsageFlags.DigitalSignature, false);
                 if (Nome == "")
                 {
-                    X509Certificate2Collection collection0 = X509Certificate2UI.SelectFromCollection(collection2, "Certificado(s) Digital(is) disponível(is)", "Selecione o Certificado Digital para uso no aplicativo", X509SelectionFlag.SingleSelection);
-                    if (collection0.Count == 0)
+                    X509Certificate2Collection selecionados = X509Certificate2UI.SelectFromCollection(paraAssinatura, "Certificado(s) Digital(is) disponível(is)", "Selecione o Certificado Digital para uso no aplicativo", X509SelectionFlag.SingleSelection);
+                    if (selecionados.Count == 0)
                     {
                         X509Certificado.Reset();
                         Console.WriteLine("Nenhum certificado escolhido", "Atenção");
                     }
                     else
-                        X509Certificado = collection0[0];
+                        X509Certificado = selecionados[0];
                 }
                 else
                 {
-                    X509Certificate2Collection collection0 = collection2.Find(X509FindType.FindBySubjectDistinguishedName, Nome, false);
-                    if (collection0.Count == 0)
+                    X509Certificate2Collection selecionados = paraAssinatura.Find(X509FindType.FindBySubjectDistinguishedName, Nome, false);
+                    if (selecionados.Count == 0)
                     {
-                        Console.WriteLine("Nenhum certificado válido foi encontrado com o nome informado: " + @Nome, "Atenção");
+                        Console.WriteLine("Nenhum certificado válido foi encontrado com o nome informado: " + Nome, "Atenção");
                         X509Certificado.Reset();
                     }
                     else
-                        X509Certificado = collection0[0];
+                        X509Certificado = selecionados[0];
                 }
                 store.Close();
                 return X509Certificado;
@@ -152,30 +152,30 @@ namespace rennolix
             {
                 X509Store store = new X509Store("MY", StoreLocation.CurrentUser);
                 store.Open(OpenFlags.OpenExistingOnly);
-                X509Certificate2Collection collection = (X509Certificate2Collection)store.Certificates;
-                X509Certificate2Collection collection1 = collection.Find(X509FindType.FindByTimeValid, DateTime.Now, false);
-                X509Certificate2Collection collection2 = collection1.Find(X509FindType.FindByKeyUsage, X509KeyUsageFlags.DigitalSignature, false);
+                X509Certificate2Collection collection = store.Certificates;
+                X509Certificate2Collection validos = collection.Find(X509FindType.FindByTimeValid, DateTime.Now, false);
+                X509Certificate2Collection paraAssinatura = validos.Find(X509FindType.FindByKeyUsage, X509KeyUsageFlags.DigitalSignature, false);
                 if (NroSerie == "")
                 {
-                    X509Certificate2Collection collection0 = X509Certificate2UI.SelectFromCollection(collection2, "Certificados Digitais", "Selecione o Certificado Digital para uso no aplicativo", X509SelectionFlag.SingleSelection);
-                    if (collection0.Count == 0)
+                    X509Certificate2Collection selecionados = X509Certificate2UI.SelectFromCollection(paraAssinatura, "Certificados Digitais", "Selecione o Certificado Digital para uso no aplicativo", X509SelectionFlag.SingleSelection);
+                    if (selecionados.Count == 0)
                     {
                         X509Certificado.Reset();
-                        Console.WriteLine("Nenhum certificado válido foi encontrado com o número de série informado: " + @NroSerie, "Atenção");
+                        Console.WriteLine("Nenhum certificado válido foi encontrado com o número de série informado: " + NroSerie, "Atenção");
                     }
                     else
-                        X509Certificado = collection0[0];
+                        X509Certificado = selecionados[0];
                 }
                 else
                 {
-                    X509Certificate2Collection collection0 = collection2.Find(X509FindType.FindBySerialNumber, NroSerie, false);
-                    if (collection0.Count == 0)
+                    X509Certificate2Collection selecionados = paraAssinatura.Find(X509FindType.FindBySerialNumber, NroSerie, false);
+                    if (selecionados.Count == 0)
                     {
                         X509Certificado.Reset();
-                        Console.WriteLine("Nenhum certificado válido foi encontrado com o número de série informado: " + @NroSerie, "Atenção");
+                        Console.WriteLine("Nenhum certificado válido foi encontrado com o número de série informado: " + NroSerie, "Atenção");
                     }
                     else
-                        X509Certificado = collection0[0];
+                        X509Certificado = selecionados[0];
                 }
                 store.Close();
                 return X509Certificado;

@@ -31,9 +31,7 @@ namespace rennolix
             {
                 step = "Carregando XML";
                 CarregarConfiguracao();
-                String xml = arquivoXML;
-
-                var xmlstrm = new StreamReader(xml, Encoding.GetEncoding("ISO-8859-1"));
+                var xmlstrm = new StreamReader(arquivoXML, Encoding.GetEncoding("ISO-8859-1"));
                 var nfe = new NFe.Classes.NFe().CarregardeStream(xmlstrm);
 
                 if (!(nfe.infNFe.ide.mod == ModeloDocumento.NFCe)) throw new Exception("O XML informado não é um NFCe!");
@@ -109,8 +107,8 @@ namespace rennolix
                                       NfceDetalheVendaContigencia.DuasLinhas,
                                       null,
                                       false,
-                                      Convert.ToSingle(4.5),
-                                      Convert.ToSingle(4.5),
+                                      4.5F,
+                                      4.5F,
                                       NfceModoImpressao.MultiplasPaginas,
                                       false,
                                       NfceLayoutQrCode.Abaixo);
@@ -139,8 +137,7 @@ namespace rennolix
                 step = "Carregando XML";
                 CarregarConfiguracao();
 
-                String xml = pathXMLNFe;
-                var xmlstrm = new StreamReader(xml, Encoding.GetEncoding("ISO-8859-1"));
+                var xmlstrm = new StreamReader(pathXMLNFe, Encoding.GetEncoding("ISO-8859-1"));
                 nfeProc nfe = ExtNfeProc.CarregardeStream(new nfeProc(), xmlstrm);
 
                 if (!(nfe.NFe.infNFe.ide.mod == ModeloDocumento.NFe)) throw new Exception("O XML informado não é um NFe!");
@@ -242,9 +239,7 @@ namespace rennolix
                 {
                     if (XMLNFCe != String.Empty && XMLNFCe != null)
                     {
-                        String arquivoXML = XMLNFCe;
-
-                        var xmlstrm = new StreamReader(arquivoXML, Encoding.GetEncoding("ISO-8859-1"));
+                        var xmlstrm = new StreamReader(XMLNFCe, Encoding.GetEncoding("ISO-8859-1"));
 
                         nfeProc procNFCe = null;
 
@@ -255,7 +250,7 @@ namespace rennolix
                         }
                         catch
                         {
-                            procNFCe = new nfeProc { NFe = new NFe.Classes.NFe().CarregarDeArquivoXml(arquivoXML), protNFe = new NFe.Classes.Protocolo.protNFe() };
+                            procNFCe = new nfeProc { NFe = new NFe.Classes.NFe().CarregarDeArquivoXml(XMLNFCe), protNFe = new NFe.Classes.Protocolo.protNFe() };
 
                         }
 
@@ -305,9 +300,7 @@ namespace rennolix
                     QREncoder.QRCodeScale = 4; // tamanho do qrCode na imagem gerada antes de colocar na imagem final
                     QREncoder.QRCodeErrorCorrect = MessagingToolkit.QRCode.Codec.QRCodeEncoder.ERROR_CORRECTION.M;
 
-                    PictureBox pictureBox1 = new PictureBox();
-                    pictureBox1.Image = QREncoder.Encode(URL);
-                    var img = pictureBox1.Image as Bitmap;
+                    var img = QREncoder.Encode(URL) as Bitmap;
 
                     var existe = Directory.Exists(@"C:\QRCode");
                     if (!existe)
@@ -371,9 +364,7 @@ namespace rennolix
 
                     if (XMLNFCe != String.Empty && XMLNFCe != null)
                     {
-                        String arquivoXML = XMLNFCe;
-
-                        var xmlstrm = new StreamReader(arquivoXML, Encoding.GetEncoding("ISO-8859-1"));
+                        var xmlstrm = new StreamReader(XMLNFCe, Encoding.GetEncoding("ISO-8859-1"));
 
                         nfeProc procNFCe = null;
 
@@ -384,7 +375,7 @@ namespace rennolix
                         }
                         catch
                         {
-                            procNFCe = new nfeProc { NFe = new NFe.Classes.NFe().CarregarDeArquivoXml(arquivoXML), protNFe = new NFe.Classes.Protocolo.protNFe() };
+                            procNFCe = new nfeProc { NFe = new NFe.Classes.NFe().CarregarDeArquivoXml(XMLNFCe), protNFe = new NFe.Classes.Protocolo.protNFe() };
 
                         }
 
@@ -453,13 +444,13 @@ namespace rennolix
             {
                 try
                 {
-                    string splitarPathArquivo = Funcoes.Right(pathArquivo, 4);
+                    string extensaoArquivo = Funcoes.Right(pathArquivo, 4);
 
                     string arquivoXML = String.Empty;
 
                     //foi obrigado a incluir isso pq alguns softwares começaram a mandar a STRING no arquivo .TXT
                     //outros mandaram emitir com xml
-                    if (splitarPathArquivo == ".xml")
+                    if (extensaoArquivo == ".xml")
                     {
                         arquivoXML = pathArquivo;
                     }
@@ -481,9 +472,9 @@ namespace rennolix
 
                     var doc = System.Xml.Linq.XDocument.Parse(data);
 
-                    var xmlAdaptado2 = "<?xml version=\"1.0\" encoding=\"utf-8\"?>" + doc.ToString();
+                    var xmlAdaptado = "<?xml version=\"1.0\" encoding=\"utf-8\"?>" + doc.ToString();
 
-                    sRetorno = "1#" + xmlAdaptado2;
+                    sRetorno = "1#" + xmlAdaptado;
                 }
                 catch (Exception ex)
                 {

@@ -289,13 +289,13 @@ namespace rennolix
             ref string mensagemAlerta,
             ref string mensagemErro)
         {
-            String proccesso = string.Empty;
+            String processo = string.Empty;
 
             try
             {
                 if (nfe == null)
                 {
-                    proccesso = "nfe null, carregando configuracao e iniciando a classe";
+                    processo = "nfe null, carregando configuracao e iniciando a classe";
                     CarregarConfiguracao();
                     nfe = new NFe.Classes.NFe();
 
@@ -303,11 +303,11 @@ namespace rennolix
                     nfe.infNFe.versao = NFe.Utils.Conversao.VersaoServicoParaString(config.Get<NFe.Classes.Servicos.Tipos.VersaoServico>("VersaoXML", NFe.Classes.Servicos.Tipos.VersaoServico.ve310));
                 }
 
-                proccesso = "declarando o bloco ICMSTot";
+                processo = "declarando o bloco ICMSTot";
                 NFetotal = new NFe.Classes.Informacoes.Total.total();
 
                 NFe.Classes.Informacoes.Total.ICMSTot TICMSTot = new NFe.Classes.Informacoes.Total.ICMSTot();
-                proccesso = "iniciando o bloco ICMSTot";
+                processo = "iniciando o bloco ICMSTot";
                 TICMSTot.vBC = Convert.ToDecimal(totvBC);
                 TICMSTot.vBCST = Convert.ToDecimal(totvBCST);
                 TICMSTot.vCOFINS = Convert.ToDecimal(totvCOFINS);
@@ -358,7 +358,7 @@ namespace rennolix
             {
                 if (!String.IsNullOrEmpty(err.Message))
                 {
-                    Guard.Against<NFeException>(true, proccesso + "\r\n" + @"Erro ao Gerar Bloco de Total (ICMSTot) " + "\r\n" + err.Message + "\n\r Detalhes:" + err.InnerException);
+                    Guard.Against<NFeException>(true, processo + "\r\n" + @"Erro ao Gerar Bloco de Total (ICMSTot) " + "\r\n" + err.Message + "\n\r Detalhes:" + err.InnerException);
                     mensagemErro = err.Message;
                     throw err;
                 }
@@ -388,19 +388,19 @@ namespace rennolix
                                     ref string mensagemAlerta,
                                     ref string mensagemErro)
         {
-          string proccesso = "";
+          string processo = "";
           try
           {
             if (NFetransp == null)
             {
-              proccesso = @"NFetransp";
+              processo = @"NFetransp";
               NFetransp = new NFe.Classes.Informacoes.Transporte.transp();
-              proccesso = @"modFrete";
+              processo = @"modFrete";
               NFetransp.modFrete = NFe.Internals.Auxiliar.ModFreteParaEnum(modFrete);
 
               if (((transpCNPJ.Length + transpCPF.Length + transpIE.Length + transpUF.Length + transpEndereco.Length + transpMunicipio.Length + transpNome.Length) > 0))
               {
-                proccesso = "transporta";
+                processo = "transporta";
                 var _transporta = new NFe.Classes.Informacoes.Transporte.transporta();
 
                 if (!String.IsNullOrEmpty(transpCNPJ))
@@ -439,14 +439,14 @@ namespace rennolix
 
                 NFetransp.veicTransp = _veicTransp;
               }
-              proccesso = "volume (declaração)";
+              processo = "volume (declaração)";
               if (volQtde > 0 || volpesoBruto > 0 || volpesoLiquido > 0)
                 NFetransp.vol = new List<vol>();
             }
 
             if (volQtde > 0 || volpesoBruto > 0 || volpesoLiquido > 0)
             {
-              proccesso = "volume";
+              processo = "volume";
               var _volume = new NFe.Classes.Informacoes.Transporte.vol();
 
               if (volQtde > 0)
@@ -467,7 +467,7 @@ namespace rennolix
               if (volpesoLiquido > 0)
                 _volume.pesoL = Convert.ToDecimal(volpesoLiquido);
 
-              proccesso = "volume Add";
+              processo = "volume Add";
               NFetransp.vol.Add(_volume);
             }
 
@@ -477,7 +477,7 @@ namespace rennolix
             if (!String.IsNullOrEmpty(err.Message))
             {
               NFetransp = null;
-              Guard.Against<NFeException>(true, proccesso + "\n\r" + @"Erro ao Gerar Bloco de Transporte (transp) " + "\r\n" + err.Message + "\n\r Detalhes:" + err.InnerException);
+              Guard.Against<NFeException>(true, processo + "\n\r" + @"Erro ao Gerar Bloco de Transporte (transp) " + "\r\n" + err.Message + "\n\r Detalhes:" + err.InnerException);
               mensagemErro = err.Message;
               throw err;
             }
@@ -625,23 +625,23 @@ namespace rennolix
                     _pagamento.vPag = Convert.ToDecimal(valorPagamento);
 
                 if (_pagamento.tPag == FormaPagamento.fpOutro)
-                    _pagamento.xPag = nomePagamento.ToString().RemoveAcentos();
+                    _pagamento.xPag = nomePagamento.RemoveAcentos();
 
                 if (tipoBandeira > 0)
                 {
-                    var _cardd = new card();
+                    var _cartao = new card();
 
-                    _cardd.tpIntegra = (TipoIntegracaoPagamento)tipoIntegracao;
+                    _cartao.tpIntegra = (TipoIntegracaoPagamento)tipoIntegracao;
                     if (cAutorizacao != "")
-                        _cardd.cAut = cAutorizacao;
+                        _cartao.cAut = cAutorizacao;
 
                     if (CNPJ != "")
-                        _cardd.CNPJ = CNPJ.OnlyNumbers();
+                        _cartao.CNPJ = CNPJ.OnlyNumbers();
 
                     if (tipoBandeira > 0)
-                        _cardd.tBand = (BandeiraCartao?)tipoBandeira;
+                        _cartao.tBand = (BandeiraCartao?)tipoBandeira;
 
-                    _pagamento.card = _cardd;
+                    _pagamento.card = _cartao;
                 }
 
                 NFepag.detPag.Add(_pagamento);

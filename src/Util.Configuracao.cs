@@ -157,12 +157,10 @@ namespace rennolix
                 // VERIFICAR SE NO CAMPO EXISTE O CAMINHO DA LOGO
                 if (logomarca != null && logomarca != string.Empty)
                 {
-                    string nomeArquivo = logomarca;
-
-                    if (string.IsNullOrEmpty(nomeArquivo))
+                    if (string.IsNullOrEmpty(logomarca))
                         return;
 
-                    Image imglogo = Image.FromFile(nomeArquivo);
+                    Image imglogo = Image.FromFile(logomarca);
 
                     //Logo NFCe
                     _configuracoes.ConfiguracaoDanfeNfce.Logomarca = new byte[0];
@@ -211,8 +209,8 @@ namespace rennolix
                 {
                     ConfiguracaoServico.Instancia.Certificado.TipoCertificado = TipoCertificado.A1ByteArray;
                     string CertificadoByteArray = config.Get<string>("CertificadoArray", "");
-                    byte[] byteArrey = System.Text.Encoding.Default.GetBytes(CertificadoByteArray);
-                    ConfiguracaoServico.Instancia.Certificado.ArrayBytesArquivo = byteArrey;
+                    byte[] byteArray = System.Text.Encoding.Default.GetBytes(CertificadoByteArray);
+                    ConfiguracaoServico.Instancia.Certificado.ArrayBytesArquivo = byteArray;
                 }
 
                 ConfiguracaoServico.Instancia.Certificado.Serial =
@@ -296,12 +294,10 @@ namespace rennolix
                 // VERIFICAR SE NO CAMPO EXISTE O CAMINHO DA LOGO
                 if (logomarca != null && logomarca != string.Empty)
                 {
-                    string nomeArquivo = logomarca;
-
-                    if (string.IsNullOrEmpty(nomeArquivo))
+                    if (string.IsNullOrEmpty(logomarca))
                         return false;
 
-                    Image imglogo = Image.FromFile(nomeArquivo);
+                    Image imglogo = Image.FromFile(logomarca);
 
                     //Logo NFCe
                     _configuracoes.ConfiguracaoDanfeNfce.Logomarca = new byte[0];

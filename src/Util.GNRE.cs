@@ -326,9 +326,9 @@ namespace rennolix
                 {
                     ConfiguracaoServico.Instancia.ModeloDocumento = DFe.Classes.Flags.ModeloDocumento.NFe;
                     ServicosNFe ws = new ServicosNFe(ConfiguracaoServico.Instancia, null);
-                    var x = ws.GNREConfigUF(emit.OnlyNumbers(), UF, Receita); //--> Parâmetros: CNPJ Emitente,UF da GNRE,Número da Receita
+                    var resposta = ws.GNREConfigUF(emit.OnlyNumbers(), UF, Receita); //--> Parâmetros: CNPJ Emitente,UF da GNRE,Número da Receita
 
-                    retConfigUF = DFe.Utils.FuncoesXml.XmlStringParaClasse<NFe.Classes.GNRE.TConfigUf>(x.RetornoCompletoStr);
+                    retConfigUF = DFe.Utils.FuncoesXml.XmlStringParaClasse<NFe.Classes.GNRE.TConfigUf>(resposta.RetornoCompletoStr);
                 }
                 catch (Exception ex)
                 {
@@ -352,7 +352,7 @@ namespace rennolix
         public string GNREEnviar(string ChaveNFe, string pathArquivo)
         {
             string retorno = "";
-            System.Xml.XmlNode x = null;
+            System.Xml.XmlNode resposta = null;
             bool debug = false; //--> Somente para debugar no Access, se true mostra o XML que foi transmitido
 
             CarregarConfiguracao();
@@ -392,21 +392,21 @@ namespace rennolix
                     if (debug)
                         MessageBox.Show(doc.DocumentElement.InnerXml, "Envio de Msg - GNRE Enviar");
 #pragma warning disable 612                    
-                    x = ws.processar(doc.DocumentElement);
+                    resposta = ws.processar(doc.DocumentElement);
 #pragma warning restore 612                
                     ws.Dispose();
                     if (debug)
-                        MessageBox.Show(x.InnerXml, "Retorno de Msg - GNRE Enviar");
-                    retorno = x.InnerXml;
+                        MessageBox.Show(resposta.InnerXml, "Retorno de Msg - GNRE Enviar");
+                    retorno = resposta.InnerXml;
 
                     StreamWriter arquivoR = new StreamWriter(retGNRE);
                     arquivoR.WriteLine("<TretLote_GNRE xmlns=\"http://www.gnre.pe.gov.br\">" + retorno + "</TretLote_GNRE>");
                     arquivoR.Close();
 
-                    var msgRetorno = NFe.Extras.FuncoesNfe.DeserializarNFe<NFe.Classes.GNRE.TRetLote_GNRE>(x.OuterXml);
+                    var msgRetorno = NFe.Extras.FuncoesNfe.DeserializarNFe<NFe.Classes.GNRE.TRetLote_GNRE>(resposta.OuterXml);
                     retorno = msgRetorno.situacaoRecepcao.codigo + "#" + msgRetorno.situacaoRecepcao.descricao;
                     if (msgRetorno.situacaoRecepcao.codigo == "100")
-                        retorno += "#" + msgRetorno.recibo.numero + "#" + msgRetorno.recibo.dataHoraRecibo + "#" + retGNRE + "#" + x.InnerXml;
+                        retorno += "#" + msgRetorno.recibo.numero + "#" + msgRetorno.recibo.dataHoraRecibo + "#" + retGNRE + "#" + resposta.InnerXml;
 
                 }
                 catch (Exception ex)
@@ -416,7 +416,7 @@ namespace rennolix
                         NFe.Exceptions.Guard.Against<NFe.Exceptions.NFeException>(true, "Erro no GNRE Enviar\r\n" + ex.Message + "\n\r" + ex.InnerException);
                         throw ex;
                     }
-                    retorno = "999#ERRO - " + ex.Message + "#" + x.InnerXml;
+                    retorno = "999#ERRO - " + ex.Message + "#" + resposta.InnerXml;
                 }
             }
             return retorno;
@@ -431,10 +431,10 @@ namespace rennolix
         public string GNREConsulta(string Recibo, string ChaveNFe)
         {
             string retorno = "";
-            System.Xml.XmlNode x = null;
+            System.Xml.XmlNode resposta = null;
             bool debug = false; //--> Somente para debugar no Access, se true mostra o XML que foi transmitido
-            string teste1 = string.Empty;
-            string teste2 = string.Empty;
+            string dataVencimento = string.Empty;
+            string dataLimitePagamento = string.Empty;
             CarregarConfiguracao();
 
             var emit = config.Get<string>("CNPJEmitente", "");
@@ -458,13 +458,13 @@ namespace rennolix
 
                     CertDigital cert = new CertDigital();
                     rennolix.GnreResultadoLote.GnreResultadoLote ws = new rennolix.GnreResultadoLote.GnreResultadoLote();
-                    rennolix.GnreResultadoLote.gnreCabecMsg cabecR = new rennolix.GnreResultadoLote.gnreCabecMsg();
-                    cabecR.versaoDados = "1.00";
+                    rennolix.GnreResultadoLote.gnreCabecMsg cabec = new rennolix.GnreResultadoLote.gnreCabecMsg();
+                    cabec.versaoDados = "1.00";
                     if (ConfiguracaoServico.Instancia.tpAmb == DFe.Classes.Flags.TipoAmbiente.Homologacao)
                         ws.Url = "https://www.testegnre.pe.gov.br/gnreWS/services/GnreResultadoLote"; //--> homologação
                     else
                         ws.Url = "https://www.gnre.pe.gov.br/gnreWS/services/GnreResultadoLote";
-                    ws.gnreCabecMsgValue = cabecR;
+                    ws.gnreCabecMsgValue = cabec;
                     ws.Timeout = 30000;
                     ws.ClientCertificates.Add(cert.BuscaNroSerie(ConfiguracaoServico.Instancia.Certificado.Serial));
                     string mensagem = "<?xml version=\"1.0\" encoding=\"UTF-8\"?>" + "<TConsLote_GNRE xmlns=\"http://www.gnre.pe.gov.br\">" + "<ambiente>" + NFe.Internals.Auxiliar.AmbienteParaString(ConfiguracaoServico.Instancia.tpAmb) + @"</ambiente>"
@@ -477,20 +477,20 @@ namespace rennolix
                     if (debug)
                         MessageBox.Show(doc.DocumentElement.InnerXml, "Envio de Msg - TConsLote_GNRE");
 #pragma warning disable 612
-                    x = ws.consultar(doc.DocumentElement);
+                    resposta = ws.consultar(doc.DocumentElement);
 
 #pragma warning restore 612
                     ws.Dispose();
                     if (debug)
-                        MessageBox.Show(x.InnerXml, "Retorno de Msg - TconsLote_GNRE");
-                    retorno = x.InnerXml;
+                        MessageBox.Show(resposta.InnerXml, "Retorno de Msg - TconsLote_GNRE");
+                    retorno = resposta.InnerXml;
                    
                     consGNRE = filePath + @"\arquivos\GNRE\" + ChaveNFe + "_" + Recibo + "-retconsLote_GNRE.xml";
                     arquivoR = new StreamWriter(consGNRE, false);
                     arquivoR.WriteLine("<TResultLote_GNRE xmlns=\"http://www.gnre.pe.gov.br\">" + retorno + "</TResultLote_GNRE>");
                     arquivoR.Close();
 
-                    var msgRetorno = NFe.Extras.FuncoesNfe.DeserializarNFe<NFe.Classes.GNRE.TResultLote_GNRE>(x.OuterXml);
+                    var msgRetorno = NFe.Extras.FuncoesNfe.DeserializarNFe<NFe.Classes.GNRE.TResultLote_GNRE>(resposta.OuterXml);
 
                     retorno = msgRetorno.situacaoProcess.codigo + "#" + msgRetorno.situacaoProcess.descricao + "#" + msgRetorno.numeroRecibo;
 
@@ -527,10 +527,10 @@ namespace rennolix
                                 guiaGNRE.Guias.Convenio = msgRetorno.resultado.Substring(590, 30).Trim();
                                 guiaGNRE.Guias.InfoComplementares = msgRetorno.resultado.Substring(620, 300).Trim();
 
-                                teste1 = msgRetorno.resultado.Substring(920, 8);
-                                guiaGNRE.Guias.DataVencimento = teste1.Substring(4, 4) + "-" + teste1.Substring(2, 2) + "-" + teste1.Substring(0, 2);
-                                teste2 = msgRetorno.resultado.Substring(928, 8);
-                                guiaGNRE.Guias.DataLimitePagamento = teste2.Substring(4, 4) + "-" + teste2.Substring(2, 2) + "-" + teste2.Substring(0, 2);
+                                dataVencimento = msgRetorno.resultado.Substring(920, 8);
+                                guiaGNRE.Guias.DataVencimento = dataVencimento.Substring(4, 4) + "-" + dataVencimento.Substring(2, 2) + "-" + dataVencimento.Substring(0, 2);
+                                dataLimitePagamento = msgRetorno.resultado.Substring(928, 8);
+                                guiaGNRE.Guias.DataLimitePagamento = dataLimitePagamento.Substring(4, 4) + "-" + dataLimitePagamento.Substring(2, 2) + "-" + dataLimitePagamento.Substring(0, 2);
                                 guiaGNRE.Guias.PeriodoReferencia = msgRetorno.resultado.Substring(936, 1).Trim();
                                 guiaGNRE.Guias.MesAnoReferencia = msgRetorno.resultado.Substring(937, 6).Trim();
                                 guiaGNRE.Guias.Parcela = msgRetorno.resultado.Substring(943, 3);
@@ -559,7 +559,7 @@ namespace rennolix
                             }
                         }
 
-                        retorno = retorno + "#" + msgRetorno.resultado + "#" + consGNRE + "#" + x.InnerXml;
+                        retorno = retorno + "#" + msgRetorno.resultado + "#" + consGNRE + "#" + resposta.InnerXml;
 
                         consGNRE = filePath + @"\arquivos\GNRE\" + ChaveNFe + "_" + Recibo + "-GNREImp.xml";
                         DFe.Utils.FuncoesXml.ClasseParaArquivoXml(guiaGNRE, consGNRE);
@@ -573,7 +573,7 @@ namespace rennolix
                         NFe.Exceptions.Guard.Against<NFe.Exceptions.NFeException>(true, "Erro no GNRE Consulta\r\n" + ex.Message + "\n\r" + ex.InnerException);
                         throw ex;
                     }
-                    retorno = "999#ERRO - " + ex.Message + "#" + x.InnerXml;
+                    retorno = "999#ERRO - " + ex.Message + "#" + resposta.InnerXml;
                 }
             }
             return retorno;
@@ -610,16 +610,15 @@ namespace rennolix
                 try
                 {
                     etapa = "Carregando XML";
-                    var processo = pathArquivo;
-                    var guiaG = new NFe.Classes.GNRE.GuiaGNRE().CarregarDeArquivoXml(processo);
+                    var guiaGNRE = new NFe.Classes.GNRE.GuiaGNRE().CarregarDeArquivoXml(pathArquivo);
 
-                    if (guiaG.FNumeroProtocoloLote == null)
+                    if (guiaGNRE.FNumeroProtocoloLote == null)
                         throw new Exception("O XML informado não é uma Guia GNRe!");
                     else
-                        pNumGNRE = guiaG.FNumeroProtocoloLote;
+                        pNumGNRE = guiaGNRE.FNumeroProtocoloLote;
                     etapa = "Carregando XML na variável guia";
                     
-                    var guia = new GuiaFrGNRE(guiaG);
+                    var guia = new GuiaFrGNRE(guiaGNRE);
                     if (geraPDF)
                     {
                         etapa = "Gerar PDF";

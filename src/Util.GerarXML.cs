@@ -20,72 +20,72 @@ namespace rennolix
                              ref string ArquivoXMLAssinado,
                              ref string mensagemAlerta, ref string mensagemErro)
         {
-            string def = string.Empty;
+            string etapa = string.Empty;
 
             try
             {
-                def = "Bloco emit";
+                etapa = "Bloco emit";
                 nfe.infNFe.emit = NFeemit;
 
 
-                def = "Bloco ide";
+                etapa = "Bloco ide";
                 nfe.infNFe.ide = NFeide;
 
 
-                def = "Bloco infIntermediador";
+                etapa = "Bloco infIntermediador";
                 nfe.infNFe.infIntermed = NFeinfIntermed;
 
 
-                def = "Bloco dest";
+                etapa = "Bloco dest";
                 nfe.infNFe.dest = NFedest;
 
 
-                def = "Bloco entrega";
+                etapa = "Bloco entrega";
                 nfe.infNFe.entrega = NFeentrega;
 
 
-                def = "Bloco exporta";
+                etapa = "Bloco exporta";
                 nfe.infNFe.exporta = NFeexporta;
 
 
-                def = "Bloco retirada";
+                etapa = "Bloco retirada";
                 nfe.infNFe.retirada = NFeretirada;
 
 
-                def = "Bloco cana";
+                etapa = "Bloco cana";
                 nfe.infNFe.cana = NFecana;
 
 
                 nfe.infNFe.avulsa = null;
 
 
-                def = "Bloco total";
+                etapa = "Bloco total";
                 nfe.infNFe.total = NFetotal;
 
 
-                def = "Bloco transp";
+                etapa = "Bloco transp";
                 nfe.infNFe.transp = NFetransp;
 
 
-                def = "Bloco cobr";
+                etapa = "Bloco cobr";
                 nfe.infNFe.cobr = NFecobr;
 
 
-                def = "Bloco pag";
+                etapa = "Bloco pag";
                 nfe.infNFe.pag = new List<pag> { NFepag };
 
-                def = "Bloco infAdic";
+                etapa = "Bloco infAdic";
                 nfe.infNFe.infAdic = NFeinfAdic;
 
-                def = "Bloco Compra";
+                etapa = "Bloco Compra";
                 nfe.infNFe.compra = NFecompra;
 
 
-                def = "Bloco infRespTec";
+                etapa = "Bloco infRespTec";
                 nfe.infNFe.infRespTec = NFeinfRespTec;
 
 
-                def = "Gerando a chave";
+                etapa = "Gerando a chave";
                 string cUF = System.Convert.ToString(NFe.Utils.Conversao.EstadoParaID(nfe.infNFe.ide.cUF));
                 string dataEmissao = DataHoraOffSet.ParaDataString(nfe.infNFe.ide.dhEmi);
                 int mod = System.Convert.ToInt16(NFe.Utils.Conversao.ModeloDocumentoParaStringNumero(nfe.infNFe.ide.mod));
@@ -104,7 +104,7 @@ namespace rennolix
                 nfe.infNFe.Id = ChaveNF;
                 nfe.infNFe.ide.cDV = dVerificador;
 
-                def = "Gerando Código HASH do CSRT";
+                etapa = "Gerando Código HASH do CSRT";
                 string hashCSRT = string.Empty;
                 if (NFeinfRespTec != null && _configuracoes.CfgServico.CSRT != null && _configuracoes.CfgServico.CSRT != "")
                 {
@@ -113,20 +113,20 @@ namespace rennolix
                     nfe.infNFe.infRespTec.hashCSRT = hashCSRT;
                 }
 
-                def = "Gerando o arquivo XML";
+                etapa = "Gerando o arquivo XML";
                 string enderecoDestinoXml = NFe.Utils.ConfiguracaoServico.Instancia.DiretorioSalvarXml;
                 string arquivoNota = enderecoDestinoXml + @"\arquivos\gerados" + @"\" + ChaveNF + ".xml";
 
                 if (System.IO.File.Exists(enderecoDestinoXml + @"\arquivos\gerados" + @"\" + ChaveNF + ".xml"))
                     System.IO.File.Delete(enderecoDestinoXml + @"\arquivos\gerados" + @"\" + ChaveNF + ".xml");
 
-                def = "Criando arquivo XML na pasta";
+                etapa = "Criando arquivo XML na pasta";
                 NFe.Utils.NFe.ExtNFe.SalvarArquivoXml(nfe, arquivoNota);
                 ArquivoXML = arquivoNota;
 
                 if (Assinar)
                 {
-                    def = "Assinado arquivo XML";
+                    etapa = "Assinado arquivo XML";
                     NFe.Utils.NFe.ExtNFe.Assina(nfe, null, null);
 
                     if (nfe.infNFe.ide.mod == DFe.Classes.Flags.ModeloDocumento.NFCe)
@@ -151,7 +151,7 @@ namespace rennolix
                     if (System.IO.File.Exists(enderecoDestinoXml + @"\arquivos\assinado" + @"\" + nfe.infNFe.Id + "-assinado.xml"))
                         System.IO.File.Delete(enderecoDestinoXml + @"\arquivos\assinado" + @"\" + nfe.infNFe.Id + "-assinado.xml");
 
-                    def = "Criando arquivo XML assinado na pasta";
+                    etapa = "Criando arquivo XML assinado na pasta";
                     FuncoesXml.ClasseParaArquivoXml<NFe.Classes.NFe>(nfe, ArquivoXMLAssinado);
                 }
             }
@@ -160,7 +160,7 @@ namespace rennolix
                 if (!string.IsNullOrEmpty(ex.Message))
                 {
                     mensagemErro = ex.Message;
-                    throw new NFeException("Erro ao Gerar o XML \r\n" + ex.Message + "\n\rProcessando:" + def  + "\n\r Detalhes:" + ex.InnerException);
+                    throw new NFeException("Erro ao Gerar o XML \r\n" + ex.Message + "\n\rProcessando:" + etapa  + "\n\r Detalhes:" + ex.InnerException);
                 }
             }
             return true;

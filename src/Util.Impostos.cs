@@ -34,14 +34,14 @@ namespace rennolix
                 if (det.prod.detExport == null) {
                     det.prod.detExport = new List<detExport>();
                 }
-                detExport det2 = new detExport();
+                detExport detExportacao = new detExport();
                 if (!string.IsNullOrEmpty(nDraw))
-                    det2.nDraw = nDraw;
-                det2.exportInd = new exportInd();
-                det2.exportInd.chNFe = chaveNFe;
-                det2.exportInd.nRE = nRE;
-                det2.exportInd.qExport = Convert.ToDecimal(qExport);
-                det.prod.detExport.Add(det2);
+                    detExportacao.nDraw = nDraw;
+                detExportacao.exportInd = new exportInd();
+                detExportacao.exportInd.chNFe = chaveNFe;
+                detExportacao.exportInd.nRE = nRE;
+                detExportacao.exportInd.qExport = Convert.ToDecimal(qExport);
+                det.prod.detExport.Add(detExportacao);
             } catch (Exception e) {
                 if (!string.IsNullOrEmpty(e.Message)) {
                     Guard.Against<NFeException>(true, "Erro ao Gerar Bloco Detalhes Exportação (detExport) \r\n" + e.Message + "\n\r Detalhes:" + e.InnerException);
@@ -222,13 +222,13 @@ namespace rennolix
         public bool GerarItensImpostoDevolvido(double pDevolucao, double vIPIDevol, ref string mensagemAlerta, ref string mensagemErro)
         {
             try {
-                impostoDevol impostoDevoluido = new impostoDevol();
-                impostoDevoluido.pDevol = Convert.ToDecimal(pDevolucao);
+                impostoDevol impostoDevolvido = new impostoDevol();
+                impostoDevolvido.pDevol = Convert.ToDecimal(pDevolucao);
 
-                impostoDevoluido.IPI = new IPIDevolvido();
-                impostoDevoluido.IPI.vIPIDevol = Convert.ToDecimal(vIPIDevol);
+                impostoDevolvido.IPI = new IPIDevolvido();
+                impostoDevolvido.IPI.vIPIDevol = Convert.ToDecimal(vIPIDevol);
 
-                det.impostoDevol = impostoDevoluido;
+                det.impostoDevol = impostoDevolvido;
             } catch (Exception e) {
                 if (!string.IsNullOrEmpty(e.Message)) {
                     Guard.Against<NFeException>(true, "Erro ao Gerar Bloco de Imposto Devolvido (impostoDevol) \r\n" + e.Message + "\n\r Detalhes:" + e.InnerException);

@@ -29,11 +29,11 @@ namespace rennolix
 
             #region GERAR CHAVE DE ACORDO COM A VERSÃO DA SEFAZ
 
-            string zCNPJAux;
-            zCNPJAux = NFe.Extensions.StringExtensions.ZeroFill(NFe.Extensions.StringExtensions.OnlyNumbers((_configuracoes.Emitente.CNPJ)), 14);
+            string cnpjEmitente;
+            cnpjEmitente = NFe.Extensions.StringExtensions.ZeroFill(NFe.Extensions.StringExtensions.OnlyNumbers((_configuracoes.Emitente.CNPJ)), 14);
 
             //Gera Chave                                
-            IDNFe = "NFe" + ChaveAcessoNFe(ide[0], ide[7], zCNPJAux, Convert.ToInt32(ide[4]), Convert.ToInt32(ide[5]), Convert.ToInt32(ide[6]), Convert.ToInt32(ide[11]), Convert.ToInt32(ide[1]), out nDV);
+            IDNFe = "NFe" + ChaveAcessoNFe(ide[0], ide[7], cnpjEmitente, Convert.ToInt32(ide[4]), Convert.ToInt32(ide[5]), Convert.ToInt32(ide[6]), Convert.ToInt32(ide[11]), Convert.ToInt32(ide[1]), out nDV);
             #endregion
 
             //Arquivo XML

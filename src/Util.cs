@@ -131,7 +131,7 @@ namespace rennolix
                             nref.refNFP.CNPJ = CNPJ.OnlyNumbers();
                         if (!string.IsNullOrEmpty(CPF))
                             nref.refNFP.CPF = CPF.OnlyNumbers();
-                        nref.refNFP.IE = IE.OnlyNumbers(); ;
+                        nref.refNFP.IE = IE.OnlyNumbers();
                         nref.refNFP.cUF = NFe.Internals.Auxiliar.EstadoParaEnum(estado);
                         break;
                     case "CTe":
@@ -143,7 +143,7 @@ namespace rennolix
                         nref.refNF.serie = serie;
                         nref.refNF.mod = (NFe.Classes.Informacoes.Identificacao.Tipos.refMod)Convert.ToInt16(modelo);
                         nref.refNF.AAMM = AAMM;
-                        nref.refNF.CNPJ = CNPJ.OnlyNumbers(); ;
+                        nref.refNF.CNPJ = CNPJ.OnlyNumbers();
                         nref.refNF.cUF = NFe.Internals.Auxiliar.EstadoParaEnum(estado);
                         break;
                     case "ECF":
@@ -456,7 +456,7 @@ namespace rennolix
                 if (!string.IsNullOrEmpty(indicadorEscala))
                 {
                     NFe.Classes.Informacoes.Detalhe.indEscala indescala;
-                    Enum.TryParse(Convert.ToString(indicadorEscala), out indescala);
+                    Enum.TryParse(indicadorEscala, out indescala);
                     det.prod.indEscala = indescala;
                 }
                 if (!string.IsNullOrEmpty(cnpjFabricanteMercadoria))
@@ -523,22 +523,22 @@ namespace rennolix
                     det.prod.DI = new List<NFe.Classes.Informacoes.Detalhe.DeclaracaoImportacao.DI>();
                 }
 
-                NFe.Classes.Informacoes.Detalhe.DeclaracaoImportacao.DI DIs = new NFe.Classes.Informacoes.Detalhe.DeclaracaoImportacao.DI();
+                NFe.Classes.Informacoes.Detalhe.DeclaracaoImportacao.DI declaracaoImportacao = new NFe.Classes.Informacoes.Detalhe.DeclaracaoImportacao.DI();
 
-                DIs.cExportador = cExportador;
-                DIs.dDesemb = Convert.ToDateTime(dataDesembaraco);
-                DIs.dDI = Convert.ToDateTime(dataDI);
-                DIs.nDI = numDI;
-                DIs.tpIntermedio = (TipoIntermediacao)tipoIntermediacao;
-                DIs.tpViaTransp = (TipoTransporteInternacional)tipoTransporteInternacional;
-                DIs.UFDesemb = UFDesemb;
+                declaracaoImportacao.cExportador = cExportador;
+                declaracaoImportacao.dDesemb = Convert.ToDateTime(dataDesembaraco);
+                declaracaoImportacao.dDI = Convert.ToDateTime(dataDI);
+                declaracaoImportacao.nDI = numDI;
+                declaracaoImportacao.tpIntermedio = (TipoIntermediacao)tipoIntermediacao;
+                declaracaoImportacao.tpViaTransp = (TipoTransporteInternacional)tipoTransporteInternacional;
+                declaracaoImportacao.UFDesemb = UFDesemb;
                 if (tipoIntermediacao != 1)
                 {
-                    DIs.CNPJ = CNPJ.OnlyNumbers();
-                    DIs.UFTerceiro = UFTerceiro;
+                    declaracaoImportacao.CNPJ = CNPJ.OnlyNumbers();
+                    declaracaoImportacao.UFTerceiro = UFTerceiro;
                 }
-                DIs.vAFRMM = Convert.ToDecimal(vAFRMM);
-                DIs.xLocDesemb = xLocDesemb;
+                declaracaoImportacao.vAFRMM = Convert.ToDecimal(vAFRMM);
+                declaracaoImportacao.xLocDesemb = xLocDesemb;
                 if (!string.IsNullOrEmpty(adicFabricante))
                 {
                     string[] stringSeparatorsadicFabricante = adicFabricante.Split(Convert.ToChar(";"));
@@ -551,21 +551,21 @@ namespace rennolix
                     {
                         for (int i = 0; i < stringSeparatorsadicFabricante.Length; i++)
                         {
-                            NFe.Classes.Informacoes.Detalhe.DeclaracaoImportacao.adi adis = new NFe.Classes.Informacoes.Detalhe.DeclaracaoImportacao.adi();
-                            if (DIs.adi == null)
-                                DIs.adi = new List<NFe.Classes.Informacoes.Detalhe.DeclaracaoImportacao.adi>();
-                            adis.cFabricante = stringSeparatorsadicFabricante[i];
-                            adis.nAdicao = Convert.ToInt32(stringSeparatorsadinAdicao[i]);
-                            adis.nDraw = stringSeparatorsadinDraw[i];
-                            adis.nSeqAdic = Convert.ToInt32(stringSeparatorsadinSeqAdic[i]);
+                            NFe.Classes.Informacoes.Detalhe.DeclaracaoImportacao.adi adicao = new NFe.Classes.Informacoes.Detalhe.DeclaracaoImportacao.adi();
+                            if (declaracaoImportacao.adi == null)
+                                declaracaoImportacao.adi = new List<NFe.Classes.Informacoes.Detalhe.DeclaracaoImportacao.adi>();
+                            adicao.cFabricante = stringSeparatorsadicFabricante[i];
+                            adicao.nAdicao = Convert.ToInt32(stringSeparatorsadinAdicao[i]);
+                            adicao.nDraw = stringSeparatorsadinDraw[i];
+                            adicao.nSeqAdic = Convert.ToInt32(stringSeparatorsadinSeqAdic[i]);
                             if (!string.IsNullOrEmpty(stringSeparatorsadivDescDI[i]))
-                                adis.vDescDI = Convert.ToDecimal(stringSeparatorsadivDescDI[i]);
-                            DIs.adi.Add(adis);
+                                adicao.vDescDI = Convert.ToDecimal(stringSeparatorsadivDescDI[i]);
+                            declaracaoImportacao.adi.Add(adicao);
                         }
                     }
 
                 }
-                det.prod.DI.Add(DIs);
+                det.prod.DI.Add(declaracaoImportacao);
             }
             catch (Exception ex)
             {
