@@ -8,7 +8,7 @@ using DFe.Classes.Flags;
 using NFe.Classes;
 using NFe.Classes.Informacoes.Identificacao.Tipos;
 using NFe.Classes.Servicos.Tipos;
-using ClasseNFe = NFe.Classes.NFe;
+using NotaFiscal = NFe.Classes.NFe;
 
 namespace NFe.Utils.InformacoesSuplementares
 {
@@ -52,7 +52,7 @@ namespace NFe.Utils.InformacoesSuplementares
 
         // Online: chave|2|tpAmb|idToken|hash; offline (tpEmis 9): chave|2|tpAmb|dia|vNF|digVal(hex)|idToken|hash;
         // hash = upper-case hex SHA-1 of the text before it followed by the CSC.
-        public static string ObterUrlQrCode(this infNFeSupl infNFeSupl, ClasseNFe nfe, VersaoQrCode versaoQrCode, string idToken, string csc)
+        public static string ObterUrlQrCode(this infNFeSupl infNFeSupl, NotaFiscal nfe, VersaoQrCode versaoQrCode, string idToken, string csc)
         {
             var ide = nfe.infNFe.ide;
             var parametros = new List<string> { nfe.infNFe.Id.Substring(3), "2", ((int)ide.tpAmb).ToString() };

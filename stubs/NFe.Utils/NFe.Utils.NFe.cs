@@ -10,7 +10,7 @@ using Signature = DFe.Classes.Assinatura.Signature;
 using DFe.Utils;
 using DFe.Utils.Assinatura;
 using NFe.Utils.Excecoes;
-using ClasseNFe = NFe.Classes.NFe;
+using NotaFiscal = NFe.Classes.NFe;
 
 namespace NFe.Utils.NFe
 {
@@ -18,29 +18,29 @@ namespace NFe.Utils.NFe
     {
         private const string NamespaceNFe = "http://www.portalfiscal.inf.br/nfe";
 
-        public static void SalvarArquivoXml(this ClasseNFe nfe, string arquivo)
+        public static void SalvarArquivoXml(this NotaFiscal nfe, string arquivo)
         {
             FuncoesXml.ClasseParaArquivoXml(nfe, arquivo);
         }
 
         // Reads the NFe element of the file, also when it sits inside an nfeProc.
-        public static ClasseNFe CarregarDeArquivoXml(this ClasseNFe nfe, string arquivo)
+        public static NotaFiscal CarregarDeArquivoXml(this NotaFiscal nfe, string arquivo)
         {
             var documento = new XmlDocument { PreserveWhitespace = true };
             documento.Load(arquivo);
             var elemento = documento.GetElementsByTagName("NFe", NamespaceNFe)[0];
             if (elemento == null)
                 throw new Exception("O arquivo " + arquivo + " não contém uma NF-e");
-            return FuncoesXml.XmlStringParaClasse<ClasseNFe>(elemento.OuterXml);
+            return FuncoesXml.XmlStringParaClasse<NotaFiscal>(elemento.OuterXml);
         }
 
-        public static ClasseNFe CarregardeStream(this ClasseNFe nfe, StreamReader leitor)
+        public static NotaFiscal CarregardeStream(this NotaFiscal nfe, StreamReader leitor)
         {
-            return FuncoesXml.XmlStringParaClasse<ClasseNFe>(leitor.ReadToEnd());
+            return FuncoesXml.XmlStringParaClasse<NotaFiscal>(leitor.ReadToEnd());
         }
 
         // Enveloped signature over infNFe: reference "#Id", enveloped + C14N transforms, SHA1 digest, RSA-SHA1, X509 data.
-        public static void Assina(this ClasseNFe nfe, ConfiguracaoServico configuracao = null, X509Certificate2 certificado = null)
+        public static void Assina(this NotaFiscal nfe, ConfiguracaoServico configuracao = null, X509Certificate2 certificado = null)
         {
             certificado = certificado ?? CertificadoDigital.ObterCertificado((configuracao ?? ConfiguracaoServico.Instancia).Certificado);
             var chavePrivada = certificado.GetRSAPrivateKey();
@@ -67,7 +67,7 @@ namespace NFe.Utils.NFe
         }
 
         // Validates the serialized note against nfe_v4.00.xsd in DiretorioSchemas; every message goes into the exception.
-        public static void Valida(this ClasseNFe nfe)
+        public static void Valida(this NotaFiscal nfe)
         {
             var esquemas = new XmlSchemaSet();
             esquemas.Add(NamespaceNFe, Path.Combine(ConfiguracaoServico.Instancia.DiretorioSchemas, "nfe_v4.00.xsd"));

@@ -19,11 +19,11 @@ namespace NFe.Classes.Informacoes.Identificacao
         [XmlIgnore]
         public DateTimeOffset dhEmi { get; set; }
         [XmlElement("dhEmi")]
-        public string ProxyDhEmi { get => FormatoXml.DataHora(dhEmi); set => dhEmi = FormatoXml.DataHora(value).GetValueOrDefault(); }
+        public string ProxydhEmi { get => FormatoXml.DataHora(dhEmi); set => dhEmi = FormatoXml.DataHora(value).GetValueOrDefault(); }
         [XmlIgnore]
         public DateTimeOffset? dhSaiEnt { get; set; }
         [XmlElement("dhSaiEnt")]
-        public string ProxyDhSaiEnt { get => FormatoXml.DataHora(dhSaiEnt); set => dhSaiEnt = FormatoXml.DataHora(value); }
+        public string ProxydhSaiEnt { get => FormatoXml.DataHora(dhSaiEnt); set => dhSaiEnt = FormatoXml.DataHora(value); }
         public TipoNFe tpNF { get; set; }
         public DestinoOperacao idDest { get; set; }
         public long cMunFG { get; set; }
@@ -42,7 +42,7 @@ namespace NFe.Classes.Informacoes.Identificacao
         [XmlIgnore]
         public DateTimeOffset? dhCont { get; set; }
         [XmlElement("dhCont")]
-        public string ProxyDhCont { get => FormatoXml.DataHora(dhCont); set => dhCont = FormatoXml.DataHora(value); }
+        public string ProxydhCont { get => FormatoXml.DataHora(dhCont); set => dhCont = FormatoXml.DataHora(value); }
         public string xJust { get; set; }
 
         public bool ShouldSerializeindIntermed() => indIntermed.HasValue;
