@@ -31,8 +31,9 @@ namespace rennolix
             {
                 step = "Carregando XML";
                 CarregarConfiguracao();
-                var xmlstrm = new StreamReader(arquivoXML, Encoding.GetEncoding("ISO-8859-1"));
-                var nfe = new NFe.Classes.NFe().CarregardeStream(xmlstrm);
+                NFe.Classes.NFe nfe;
+                using (var xmlstrm = new StreamReader(arquivoXML, Encoding.GetEncoding("ISO-8859-1")))
+                    nfe = new NFe.Classes.NFe().CarregardeStream(xmlstrm);
 
                 if (!(nfe.infNFe.ide.mod == ModeloDocumento.NFCe)) throw new Exception("O XML informado não é um NFCe!");
 
@@ -52,7 +53,6 @@ namespace rennolix
                                                        VersaoQrCode.QrCodeVersao2,
                                                        config.Get<string>("NFCeIdToken", "000001"),
                                                        config.Get<string>("NFCeCSC", ""));
-                xmlstrm.Dispose();
                 if (modelodanfe == 0)
                 {
                     _idNFe = nfe.infNFe.Id; 
@@ -137,14 +137,14 @@ namespace rennolix
                 step = "Carregando XML";
                 CarregarConfiguracao();
 
-                var xmlstrm = new StreamReader(pathXMLNFe, Encoding.GetEncoding("ISO-8859-1"));
-                nfeProc nfe = ExtNfeProc.CarregardeStream(new nfeProc(), xmlstrm);
+                nfeProc nfe;
+                using (var xmlstrm = new StreamReader(pathXMLNFe, Encoding.GetEncoding("ISO-8859-1")))
+                    nfe = ExtNfeProc.CarregardeStream(new nfeProc(), xmlstrm);
 
                 if (!(nfe.NFe.infNFe.ide.mod == ModeloDocumento.NFe)) throw new Exception("O XML informado não é um NFe!");
 
                 var evento = FuncoesXml.ArquivoXmlParaClasse<NFe.Classes.Servicos.Consulta.procEventoNFe>(pathXMLEvento);
 
-                xmlstrm.Dispose();
                 _idEvento = evento.evento.infEvento.Id;
 
                 step = "Carregando XML na variável danfe";
@@ -253,6 +253,10 @@ namespace rennolix
                             procNFCe = new nfeProc { NFe = new NFe.Classes.NFe().CarregarDeArquivoXml(XMLNFCe), protNFe = new NFe.Classes.Protocolo.protNFe() };
 
                         }
+                        finally
+                        {
+                            xmlstrm.Dispose();
+                        }
 
                         if (procNFCe != null)
                         {
@@ -274,8 +278,6 @@ namespace rennolix
                                                                    config.Get<string>("NFCeCSC", ""));
                             URL = procNFCe.NFe.infNFeSupl.qrCode;
                         }
-
-                        xmlstrm.Dispose();
                     }
 
                     switch (tipoimg)
@@ -291,6 +293,7 @@ namespace rennolix
                             break;
                         default:
                             ChaveNF += ".png";
+                            tipoimg = "png";
                             break;
                     }
 
@@ -378,6 +381,10 @@ namespace rennolix
                             procNFCe = new nfeProc { NFe = new NFe.Classes.NFe().CarregarDeArquivoXml(XMLNFCe), protNFe = new NFe.Classes.Protocolo.protNFe() };
 
                         }
+                        finally
+                        {
+                            xmlstrm.Dispose();
+                        }
 
                         if (procNFCe != null)
                         {
@@ -399,8 +406,6 @@ namespace rennolix
                                                                    config.Get<string>("NFCeCSC", ""));
                             URL = procNFCe.NFe.infNFeSupl.qrCode;
                         }
-
-                        xmlstrm.Dispose();
                     }
 
                     sRetorno = "1#Url gerada com sucesso";
@@ -450,7 +455,7 @@ namespace rennolix
 
                     //foi obrigado a incluir isso pq alguns softwares começaram a mandar a STRING no arquivo .TXT
                     //outros mandaram emitir com xml
-                    if (extensaoArquivo == ".xml")
+                    if (extensaoArquivo.ToLower() == ".xml")
                     {
                         arquivoXML = pathArquivo;
                     }
@@ -616,7 +621,7 @@ namespace rennolix
             try
             {
                 String sRetorno = String.Empty;
-                Assembly currentAssembly = System.Reflection.Assembly.GetCallingAssembly();
+                Assembly currentAssembly = System.Reflection.Assembly.GetExecutingAssembly();
                 sRetorno = currentAssembly.GetName().Version.ToString();
 
                 Guard.Against<NFeException>(true, "ElvodorSoft DLL NFe/NFCe - Versão: " + sRetorno);

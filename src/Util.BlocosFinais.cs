@@ -101,8 +101,8 @@ namespace rennolix
             {
                 if (!String.IsNullOrEmpty(err.Message))
                 {
-                    Guard.Against<NFeException>(true, @"Erro ao Gerar Bloco de Combustível " + "\r\n" + err.Message + "\n\r Detalhes:" + err.InnerException);
                     mensagemErro = err.Message;
+                    Guard.Against<NFeException>(true, @"Erro ao Gerar Bloco de Combustível " + "\r\n" + err.Message + "\n\r Detalhes:" + err.InnerException);
                     throw err;
                 }
             }
@@ -141,8 +141,8 @@ namespace rennolix
             {
                 if (!String.IsNullOrEmpty(err.Message))
                 {
-                    Guard.Against<NFeException>(true, @"Erro ao Gerar Bloco de Medicamento " + "\r\n" + err.Message + "\n\r Detalhes:" + err.InnerException);
                     mensagemErro = err.Message;
+                    Guard.Against<NFeException>(true, @"Erro ao Gerar Bloco de Medicamento " + "\r\n" + err.Message + "\n\r Detalhes:" + err.InnerException);
                     throw err;
                 }
             }
@@ -219,8 +219,8 @@ namespace rennolix
             {
                 if (!String.IsNullOrEmpty(err.Message))
                 {
-                    Guard.Against<NFeException>(true, @"Erro ao Gerar Bloco de Veículos " + "\r\n" + err.Message + "\n\r Detalhes:" + err.InnerException);
                     mensagemErro = err.Message;
+                    Guard.Against<NFeException>(true, @"Erro ao Gerar Bloco de Veículos " + "\r\n" + err.Message + "\n\r Detalhes:" + err.InnerException);
                     throw err;
                 }
             }
@@ -240,8 +240,8 @@ namespace rennolix
             {
                 if (!String.IsNullOrEmpty(err.Message))
                 {
-                    Guard.Against<NFeException>(true, @"Erro ao Gerar Bloco de Produtos (incluir) " + "\r\n" + err.Message + "\n\r Detalhes:" + err.InnerException);
                     mensagemErro = err.Message;
+                    Guard.Against<NFeException>(true, @"Erro ao Gerar Bloco de Produtos (incluir) " + "\r\n" + err.Message + "\n\r Detalhes:" + err.InnerException);
                     throw err;
                 }
             }
@@ -358,8 +358,8 @@ namespace rennolix
             {
                 if (!String.IsNullOrEmpty(err.Message))
                 {
-                    Guard.Against<NFeException>(true, processo + "\r\n" + @"Erro ao Gerar Bloco de Total (ICMSTot) " + "\r\n" + err.Message + "\n\r Detalhes:" + err.InnerException);
                     mensagemErro = err.Message;
+                    Guard.Against<NFeException>(true, processo + "\r\n" + @"Erro ao Gerar Bloco de Total (ICMSTot) " + "\r\n" + err.Message + "\n\r Detalhes:" + err.InnerException);
                     throw err;
                 }
             }
@@ -468,6 +468,8 @@ namespace rennolix
                 _volume.pesoL = Convert.ToDecimal(volpesoLiquido);
 
               processo = "volume Add";
+              if (NFetransp.vol == null)
+                NFetransp.vol = new List<vol>();
               NFetransp.vol.Add(_volume);
             }
 
@@ -477,8 +479,8 @@ namespace rennolix
             if (!String.IsNullOrEmpty(err.Message))
             {
               NFetransp = null;
-              Guard.Against<NFeException>(true, processo + "\n\r" + @"Erro ao Gerar Bloco de Transporte (transp) " + "\r\n" + err.Message + "\n\r Detalhes:" + err.InnerException);
               mensagemErro = err.Message;
+              Guard.Against<NFeException>(true, processo + "\n\r" + @"Erro ao Gerar Bloco de Transporte (transp) " + "\r\n" + err.Message + "\n\r Detalhes:" + err.InnerException);
               throw err;
             }
           }
@@ -513,8 +515,8 @@ namespace rennolix
                 if (!String.IsNullOrEmpty(err.Message))
                 {
                     NFetransp.reboque = null;
-                    Guard.Against<NFeException>(true, @"Erro ao Gerar Bloco Reboque (reboque) " + "\r\n" + err.Message + "\n\r Detalhes:" + err.InnerException);
                     mensagemErro = err.Message;
+                    Guard.Against<NFeException>(true, @"Erro ao Gerar Bloco Reboque (reboque) " + "\r\n" + err.Message + "\n\r Detalhes:" + err.InnerException);
                     throw err;
                 }
             }
@@ -548,8 +550,8 @@ namespace rennolix
             {
                 if (!String.IsNullOrEmpty(err.Message))
                 {
-                    Guard.Against<NFeException>(true, @"Erro ao Gerar Bloco de Duplicata (dup) " + "\r\n" + err.Message + "\n\r Detalhes:" + err.InnerException);
                     mensagemErro = err.Message;
+                    Guard.Against<NFeException>(true, @"Erro ao Gerar Bloco de Duplicata (dup) " + "\r\n" + err.Message + "\n\r Detalhes:" + err.InnerException);
                     throw err;
                 }
             }
@@ -585,8 +587,8 @@ namespace rennolix
             {
                 if (!String.IsNullOrEmpty(err.Message))
                 {
-                    Guard.Against<NFeException>(true, @"Erro ao Gerar Bloco de Cobrança (cob) " + "\r\n" + err.Message + "\n\r Detalhes:" + err.InnerException);
                     mensagemErro = err.Message;
+                    Guard.Against<NFeException>(true, @"Erro ao Gerar Bloco de Cobrança (cob) " + "\r\n" + err.Message + "\n\r Detalhes:" + err.InnerException);
                     throw err;
                 }
             }
@@ -650,8 +652,8 @@ namespace rennolix
             {
                 if (!String.IsNullOrEmpty(err.Message))
                 {
-                    Guard.Against<NFeException>(true, @"Erro ao Gerar Bloco de Pagamentos (pag) " + "\r\n" + err.Message + "\n\r Detalhes:" + err.InnerException);
                     mensagemErro = err.Message;
+                    Guard.Against<NFeException>(true, @"Erro ao Gerar Bloco de Pagamentos (pag) " + "\r\n" + err.Message + "\n\r Detalhes:" + err.InnerException);
                     throw err;
                 }
             }
@@ -681,8 +683,8 @@ namespace rennolix
             {
                 if (!String.IsNullOrEmpty(err.Message))
                 {
-                    Guard.Against<NFeException>(true, @"Erro ao Gerar Bloco de Informações Adicionais (infAdic) " + "\r\n" + err.Message + "\n\r Detalhes:" + err.InnerException);
                     mensagemErro = err.Message;
+                    Guard.Against<NFeException>(true, @"Erro ao Gerar Bloco de Informações Adicionais (infAdic) " + "\r\n" + err.Message + "\n\r Detalhes:" + err.InnerException);
                     throw err;
                 }
             }
@@ -714,8 +716,8 @@ namespace rennolix
             {
                 if (!String.IsNullOrEmpty(err.Message))
                 {
-                    Guard.Against<NFeException>(true, @"Erro ao Gerar Bloco de Compras (compra) " + "\r\n" + err.Message + "\n\r Detalhes:" + err.InnerException);
                     mensagemErro = err.Message;
+                    Guard.Against<NFeException>(true, @"Erro ao Gerar Bloco de Compras (compra) " + "\r\n" + err.Message + "\n\r Detalhes:" + err.InnerException);
                     throw err;
                 }
             }
@@ -754,8 +756,8 @@ namespace rennolix
             {
                 if (!String.IsNullOrEmpty(err.Message))
                 {
-                    Guard.Against<NFeException>(true, @"Erro ao Gerar Bloco de Exporta " + "\r\n" + err.Message + "\n\r Detalhes:" + err.InnerException);
                     mensagemErro = err.Message;
+                    Guard.Against<NFeException>(true, @"Erro ao Gerar Bloco de Exporta " + "\r\n" + err.Message + "\n\r Detalhes:" + err.InnerException);
                     throw err;
                 }
             }

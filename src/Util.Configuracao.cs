@@ -179,6 +179,7 @@ namespace rennolix
                         mstream.Close();
                         _configuracoes.ConfiguracaoDanfeNfe.Logomarca = mstream.ToArray();
                     }
+                    imglogo.Dispose();
                 }
                 else
                 {
@@ -316,6 +317,7 @@ namespace rennolix
                         mstream.Close();
                         _configuracoes.ConfiguracaoDanfeNfe.Logomarca = mstream.ToArray();
                     }
+                    imglogo.Dispose();
                 }
                 else
                 {
@@ -623,8 +625,8 @@ namespace rennolix
             {
                 if (!string.IsNullOrEmpty(e.Message))
                 {
-                    Guard.Against<NFeException>(true, "Erro ao Incluir NF \r\n" + e.Message + "\n\r Detalhes:" + e.InnerException);
                     mensagemErro = e.Message;
+                    Guard.Against<NFeException>(true, "Erro ao Incluir NF \r\n" + e.Message + "\n\r Detalhes:" + e.InnerException);
                     throw e;
                 }
             }

@@ -397,8 +397,11 @@ namespace rennolix
                 {
                     nfe = NFe.Utils.NFe.ExtNFe.CarregarDeArquivoXml(new NFe.Classes.NFe(), arquivoXML);
                 }                
+                finally
+                {
+                    sr.Dispose();
+                }
                 
-                sr.Dispose();
                 cStat = 1;
                 xMotivo = "XML Carregado com sucesso!";
 
@@ -448,10 +451,12 @@ namespace rennolix
                 {
                     nfeProc = new nfeProc { NFe = NFe.Utils.NFe.ExtNFe.CarregarDeArquivoXml(new NFe.Classes.NFe(), arquivoXML), protNFe = new NFe.Classes.Protocolo.protNFe() };                    
                 }
+                finally
+                {
+                    sr.Dispose();
+                }
 
                 if (nfeProc.NFe.infNFe.ide.mod != ModeloDocumento.NFe) throw new Exception("O XML informado não é um NFe!");
-
-                    sr.Dispose();
 
                 if (modelodanfe == 0)
                 {
@@ -604,10 +609,12 @@ namespace rennolix
                 {
                     nfeProc = new nfeProc { NFe = NFe.Utils.NFe.ExtNFe.CarregarDeArquivoXml(new NFe.Classes.NFe(), arquivoXML), protNFe = new NFe.Classes.Protocolo.protNFe() };
                 }
+                finally
+                {
+                    sr.Dispose();
+                }
                 
                 if (nfeProc.NFe.infNFe.ide.mod != ModeloDocumento.NFCe) throw new Exception("O XML informado não é um NFCe!");
-
-                    sr.Dispose();
                 
                 _configuracoes.ConfiguracaoDanfeNfce.DocumentoCancelado = cancelada;
                 _configuracoes.ConfiguracaoDanfeNfce.ModoImpressao = NFe.Danfe.Base.NfceModoImpressao.UnicaPagina;

@@ -534,10 +534,10 @@ namespace rennolix
                                 guiaGNRE.Guias.PeriodoReferencia = msgRetorno.resultado.Substring(936, 1).Trim();
                                 guiaGNRE.Guias.MesAnoReferencia = msgRetorno.resultado.Substring(937, 6).Trim();
                                 guiaGNRE.Guias.Parcela = msgRetorno.resultado.Substring(943, 3);
-                                guiaGNRE.Guias.ValorPrincipal = Convert.ToDecimal(Convert.ToInt32(msgRetorno.resultado.Substring(946, 15))) / 100;
-                                guiaGNRE.Guias.AtualizacaoMonetaria = Convert.ToDecimal(Convert.ToInt32(msgRetorno.resultado.Substring(961, 15))) / 100;
-                                guiaGNRE.Guias.Juros = Convert.ToDecimal(Convert.ToInt32(msgRetorno.resultado.Substring(976, 15))) / 100;
-                                guiaGNRE.Guias.Multa = Convert.ToDecimal(Convert.ToInt32(msgRetorno.resultado.Substring(991, 15))) / 100;
+                                guiaGNRE.Guias.ValorPrincipal = Convert.ToDecimal(Convert.ToInt64(msgRetorno.resultado.Substring(946, 15))) / 100;
+                                guiaGNRE.Guias.AtualizacaoMonetaria = Convert.ToDecimal(Convert.ToInt64(msgRetorno.resultado.Substring(961, 15))) / 100;
+                                guiaGNRE.Guias.Juros = Convert.ToDecimal(Convert.ToInt64(msgRetorno.resultado.Substring(976, 15))) / 100;
+                                guiaGNRE.Guias.Multa = Convert.ToDecimal(Convert.ToInt64(msgRetorno.resultado.Substring(991, 15))) / 100;
                                 guiaGNRE.Guias.RepresentacaoNumerica = msgRetorno.resultado.Substring(1006, 48);
                                 guiaGNRE.Guias.CodigoBarras = msgRetorno.resultado.Substring(1054, 44);
                                 guiaGNRE.Guias.QtdeVias = msgRetorno.resultado.Substring(1098, 1);

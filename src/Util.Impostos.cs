@@ -44,8 +44,8 @@ namespace rennolix
                 det.prod.detExport.Add(detExportacao);
             } catch (Exception e) {
                 if (!string.IsNullOrEmpty(e.Message)) {
-                    Guard.Against<NFeException>(true, "Erro ao Gerar Bloco Detalhes Exportação (detExport) \r\n" + e.Message + "\n\r Detalhes:" + e.InnerException);
                     mensagemErro = e.Message;
+                    Guard.Against<NFeException>(true, "Erro ao Gerar Bloco Detalhes Exportação (detExport) \r\n" + e.Message + "\n\r Detalhes:" + e.InnerException);
                     throw e;
                 }
             }
@@ -67,8 +67,8 @@ namespace rennolix
                 imposto.ICMS = icms;
             } catch (Exception e) {
                 if (!string.IsNullOrEmpty(e.Message)) {
-                    Guard.Against<NFeException>(true, "Erro ao Gerar Bloco de Imposto (ICMS) \r\n" + e.Message + "\n\r Detalhes:" + e.InnerException);
                     mensagemErro = e.Message;
+                    Guard.Against<NFeException>(true, "Erro ao Gerar Bloco de Imposto (ICMS) \r\n" + e.Message + "\n\r Detalhes:" + e.InnerException);
                     throw e;
                 }
             }
@@ -134,8 +134,8 @@ namespace rennolix
 
             } catch (Exception e) {
                 if (!string.IsNullOrEmpty(e.Message)) {
-                    Guard.Against<NFeException>(true, bloco + "\r\nErro ao Gerar Bloco de Imposto Federal (COFINS/PIS/IPI) \r\n" + e.Message + "\n\r Detalhes:" + e.InnerException);
                     mensagemErro = e.Message;
+                    Guard.Against<NFeException>(true, bloco + "\r\nErro ao Gerar Bloco de Imposto Federal (COFINS/PIS/IPI) \r\n" + e.Message + "\n\r Detalhes:" + e.InnerException);
                     throw e;
                 }
             }
@@ -159,8 +159,8 @@ namespace rennolix
                 imposto.ICMSUFDest = icmsUFDest;
             } catch (Exception e) {
                 if (!string.IsNullOrEmpty(e.Message)) {
-                    Guard.Against<NFeException>(true, "Erro ao Gerar Bloco de Imposto (UFDest) \r\n" + e.Message + "\n\r Detalhes:" + e.InnerException);
                     mensagemErro = e.Message;
+                    Guard.Against<NFeException>(true, "Erro ao Gerar Bloco de Imposto (UFDest) \r\n" + e.Message + "\n\r Detalhes:" + e.InnerException);
                     throw e;
                 }
             }
@@ -179,8 +179,8 @@ namespace rennolix
                 imposto.II = ii;
             } catch (Exception e) {
                 if (!string.IsNullOrEmpty(e.Message)) {
-                    Guard.Against<NFeException>(true, "Erro ao Gerar Bloco de Imposto (II) \r\n" + e.Message + "\n\r Detalhes:" + e.InnerException);
                     mensagemErro = e.Message;
+                    Guard.Against<NFeException>(true, "Erro ao Gerar Bloco de Imposto (II) \r\n" + e.Message + "\n\r Detalhes:" + e.InnerException);
                     throw e;
                 }
             }
@@ -211,8 +211,8 @@ namespace rennolix
                 imposto.ISSQN = issqn;
             } catch (Exception e) {
                 if (!string.IsNullOrEmpty(e.Message)) {
-                    Guard.Against<NFeException>(true, "Erro ao Gerar Bloco de Imposto (ISSQN) \r\n" + e.Message + "\n\r Detalhes:" + e.InnerException);
                     mensagemErro = e.Message;
+                    Guard.Against<NFeException>(true, "Erro ao Gerar Bloco de Imposto (ISSQN) \r\n" + e.Message + "\n\r Detalhes:" + e.InnerException);
                     throw e;
                 }
             }
@@ -231,8 +231,8 @@ namespace rennolix
                 det.impostoDevol = impostoDevolvido;
             } catch (Exception e) {
                 if (!string.IsNullOrEmpty(e.Message)) {
-                    Guard.Against<NFeException>(true, "Erro ao Gerar Bloco de Imposto Devolvido (impostoDevol) \r\n" + e.Message + "\n\r Detalhes:" + e.InnerException);
                     mensagemErro = e.Message;
+                    Guard.Against<NFeException>(true, "Erro ao Gerar Bloco de Imposto Devolvido (impostoDevol) \r\n" + e.Message + "\n\r Detalhes:" + e.InnerException);
                     throw e;
                 }
             }

@@ -68,8 +68,8 @@ namespace rennolix
             {
                 if (!string.IsNullOrEmpty(ex.Message))
                 {
-                    Guard.Against<NFeException>(true, "Erro ao Gerar Bloco de Identificação \r\n" + ex.Message + "\n\r Detalhes:" + ex.InnerException?.ToString());
                     mensagemErro = ex.Message;
+                    Guard.Against<NFeException>(true, "Erro ao Gerar Bloco de Identificação \r\n" + ex.Message + "\n\r Detalhes:" + ex.InnerException?.ToString());
                     throw ex;
                 }
             }
@@ -98,8 +98,8 @@ namespace rennolix
             {
                 if (!string.IsNullOrEmpty(ex.Message))
                 {
-                    Guard.Against<NFeException>(true, "Erro ao Gerar Bloco de Intermediador \r\n" + ex.Message + "\n\r Detalhes:" + ex.InnerException?.ToString());
                     mensagemErro = ex.Message;
+                    Guard.Against<NFeException>(true, "Erro ao Gerar Bloco de Intermediador \r\n" + ex.Message + "\n\r Detalhes:" + ex.InnerException?.ToString());
                     throw ex;
                 }
             }
@@ -159,8 +159,8 @@ namespace rennolix
             {
                 if (!string.IsNullOrEmpty(ex.Message))
                 {
-                    Guard.Against<NFeException>(true, "Erro ao Gerar Bloco NFref \r\n" + ex.Message + "\n\r Detalhes:" + ex.InnerException?.ToString());
                     mensagemErro = ex.Message;
+                    Guard.Against<NFeException>(true, "Erro ao Gerar Bloco NFref \r\n" + ex.Message + "\n\r Detalhes:" + ex.InnerException?.ToString());
                     throw ex;
                 }
             }
@@ -221,8 +221,8 @@ namespace rennolix
             {
                 if (!string.IsNullOrEmpty(ex.Message))
                 {
-                    Guard.Against<NFeException>(true, "Erro ao Gerar Bloco de Emitente \r\n" + ex.Message + "\n\r Detalhes:" + ex.InnerException?.ToString());
                     mensagemErro = ex.Message;
+                    Guard.Against<NFeException>(true, "Erro ao Gerar Bloco de Emitente \r\n" + ex.Message + "\n\r Detalhes:" + ex.InnerException?.ToString());
                     throw ex;
                 }
             }
@@ -285,8 +285,8 @@ namespace rennolix
             {
                 if (!string.IsNullOrEmpty(ex.Message))
                 {
-                    Guard.Against<NFeException>(true, "Erro ao Gerar Bloco de Destinatário \r\n" + ex.Message + "\n\r Detalhes:" + ex.InnerException?.ToString());
                     mensagemErro = ex.Message;
+                    Guard.Against<NFeException>(true, "Erro ao Gerar Bloco de Destinatário \r\n" + ex.Message + "\n\r Detalhes:" + ex.InnerException?.ToString());
                     throw ex;
                 }
             }
@@ -318,8 +318,8 @@ namespace rennolix
             {
                 if (!string.IsNullOrEmpty(ex.Message))
                 {
-                    Guard.Against<NFeException>(true, "Erro ao Gerar Bloco de Autorizados Download XML (autXML) \r\n" + ex.Message + "\n\r Detalhes:" + ex.InnerException?.ToString());
                     mensagemErro = ex.Message;
+                    Guard.Against<NFeException>(true, "Erro ao Gerar Bloco de Autorizados Download XML (autXML) \r\n" + ex.Message + "\n\r Detalhes:" + ex.InnerException?.ToString());
                     throw ex;
                 }
             }
@@ -358,8 +358,8 @@ namespace rennolix
             {
                 if (!string.IsNullOrEmpty(ex.Message))
                 {
-                    Guard.Against<NFeException>(true, "Erro ao Gerar Bloco de Entrega \r\n" + ex.Message + "\n\r Detalhes:" + ex.InnerException?.ToString());
                     mensagemErro = ex.Message;
+                    Guard.Against<NFeException>(true, "Erro ao Gerar Bloco de Entrega \r\n" + ex.Message + "\n\r Detalhes:" + ex.InnerException?.ToString());
                     throw ex;
                 }
             }
@@ -393,8 +393,8 @@ namespace rennolix
             {
                 if (!string.IsNullOrEmpty(ex.Message))
                 {
-                    Guard.Against<NFeException>(true, "Erro ao Gerar Bloco de Retirada \r\n" + ex.Message + "\n\r Detalhes:" + ex.InnerException?.ToString());
                     mensagemErro = ex.Message;
+                    Guard.Against<NFeException>(true, "Erro ao Gerar Bloco de Retirada \r\n" + ex.Message + "\n\r Detalhes:" + ex.InnerException?.ToString());
                     throw ex;
                 }
             }
@@ -501,8 +501,8 @@ namespace rennolix
             {
                 if (!string.IsNullOrEmpty(ex.Message))
                 {
-                    Guard.Against<NFeException>(true, "Erro ao Gerar Bloco de Itens (Detalhes) \r\n" + ex.Message + "\n\r Detalhes:" + ex.InnerException?.ToString());
                     mensagemErro = ex.Message;
+                    Guard.Against<NFeException>(true, "Erro ao Gerar Bloco de Itens (Detalhes) \r\n" + ex.Message + "\n\r Detalhes:" + ex.InnerException?.ToString());
                     throw ex;
                 }
             }
@@ -571,8 +571,8 @@ namespace rennolix
             {
                 if (!string.IsNullOrEmpty(ex.Message))
                 {
-                    Guard.Against<NFeException>(true, "Erro ao Gerar Bloco DI \r\n" + ex.Message + "\n\r Detalhes:" + ex.InnerException?.ToString());
                     mensagemErro = ex.Message;
+                    Guard.Against<NFeException>(true, "Erro ao Gerar Bloco DI \r\n" + ex.Message + "\n\r Detalhes:" + ex.InnerException?.ToString());
                     throw ex;
                 }
             }
